@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class LessonRatingResponse
+{
+    public int status;
+    public string message;
+}
