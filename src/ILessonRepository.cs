@@ -19,7 +19,29 @@ public enum UserPermission
     TEACHER,
 
     [InspectorName("Tùy chọn phân quyền")]
-    CUSTOM = 4
+    CUSTOM = 4,
+
+    [InspectorName("Học sinh")]
+    STUDENT,
+    Student = STUDENT,
+
+    [InspectorName("Quản lý trường")]
+    SCHOOL_MANAGER,
+
+    [InspectorName("Dùng thử")]
+    TRIAL,
+
+    [InspectorName("Quản trị hệ thống")]
+    ROOT,
+
+    [InspectorName("Quản trị Sở/Phòng giáo dục")]
+    AdminGD,
+
+    [InspectorName("Người dùng")]
+    USER,
+
+    [InspectorName("Toàn quyền")]
+    FULLCONTROL
 }
 
 /// <summary>

@@ -1,0 +1,166 @@
+// The scenes and prefabs, which Unity keeps outside the scripts and which are not in this
+// repository: each builder creates that scene's own components, as the scene would hold them.
+// Serialized fields are filled by one generic routine (Fill); only the cross-references, prefabs,
+// Addressables keys and persistent listeners that the jobs need are set by hand.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Object = UnityEngine.Object;
+
+public static class Scenes
+{
+    public static void RegisterAll()
+    {
+        Engine.RegisterScene("SplashScene", BuildSplashScene);
+        Engine.RegisterScene("SignInScene", BuildSignInScene);
+    }
+
+    static void BuildSplashScene()
+    {
+        // The persistent managers live on the object that AppManager keeps across scenes.
+        var app = new GameObject("AppManager");
+        var dialogs = app.AddComponent<DialogManager>();
+        dialogs.alertRefab = DialogPrefab<UIAlertDialog>("AlertDialog");
+        dialogs.confirmRefab = DialogPrefab<UIConfirmDialog>("ConfirmDialog");
+        dialogs.loadingRefab = DialogPrefab<UILoadingDialog>("LoadingDialog");
+        dialogs.progressRefab = DialogPrefab<UIProgressDialog>("ProgressDialog");
+        var toasts = app.AddComponent<ToastManager>();
+        toasts.container = Child(app, "toasts").transform;
+        toasts.toastPrefab = Engine.NewPrefab("toast");
+        Child(toasts.toastPrefab, "text").AddComponent<TextMeshProUGUI>();
+        Fill(app.AddComponent<AppManager>());
+        Fill(dialogs);
+        Fill(toasts);
+        Fill(app.AddComponent<AudioManager>());
+        Fill(app.AddComponent<StudyManager>());
+        Fill(app.AddComponent<DisplayManager>());
+
+        var splash = Fill(new GameObject("SplashScene").AddComponent<SplashScene>());
+        splash.slider.transform.SetParent(splash.sliderContainer.transform);
+        splash.sliderContainer.SetActive(false);
+    }
+
+    static void BuildSignInScene()
+    {
+        var scene = new GameObject("SignInScene").AddComponent<SignInScene>();
+        scene.inputPassword = Child(scene.gameObject, "InputPassword").AddComponent<TMP_InputField>();
+        Fill(scene);
+        scene.signUpPanel.SetActive(false);
+        scene.signUpDialog.gameObject.SetActive(false);
+    }
+
+    static GameObject DialogPrefab<T>(string name) where T : MonoBehaviour
+    {
+        var prefab = Engine.NewPrefab(name);
+        Fill(prefab.AddComponent<T>());
+        return prefab;
+    }
+
+    // ---- the generic routine ----
+
+    static readonly Assembly Project = typeof(AppManager).Assembly;
+
+    /// <summary>The components that a widget's own code expects beside it on its object.</summary>
+    static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
+    {
+        [typeof(UISelect)] = new[] { typeof(TMP_Dropdown) },
+        [typeof(Button)] = new[] { typeof(Image) },
+    };
+
+    /// <summary>Concrete types for fields declared with an abstract UI type.</summary>
+    static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
+    {
+        [typeof(TMP_Text)] = typeof(TextMeshProUGUI),
+        [typeof(Graphic)] = typeof(Image),
+        [typeof(MaskableGraphic)] = typeof(Image),
+        [typeof(Selectable)] = typeof(Button),
+    };
+
+    public static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go;
+    }
+
+    /// <summary>
+    /// Fills a component's serialized fields as Unity does from a scene: a null field of a component
+    /// or GameObject type gets a new child object named after the field, carrying that component,
+    /// whose own fields are filled the same way; serializable classes, events and asset references are
+    /// never null; strings are ""; lists and arrays get the given sizes (else empty); art is blank.
+    /// </summary>
+    public static T Fill<T>(T component, params (string field, int size)[] sizes) where T : Component
+    {
+        FillObject(component, component.gameObject, "", sizes.ToDictionary(s => s.field, s => s.size), 0);
+        return component;
+    }
+
+    static void FillObject(object target, GameObject owner, string prefix, Dictionary<string, int> sizes, int depth)
+    {
+        for (var t = target.GetType(); t != null && t.Assembly == Project; t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.IsNotSerialized
+                    || f.IsDefined(typeof(HideInInspector)) || f.GetValue(target) != null && !sizes.ContainsKey(f.Name)) continue;
+                var value = Make(f.FieldType, prefix + f.Name, owner, sizes.TryGetValue(f.Name, out var n) ? n : 0, depth);
+                if (value != null) f.SetValue(target, value);
+            }
+    }
+
+    static object Make(Type type, string name, GameObject owner, int size, int depth)
+    {
+        if (type == typeof(string)) return "";
+        if (type == typeof(GameObject)) return Child(owner, name);
+        if (type == typeof(Transform) || type == typeof(RectTransform)) return Child(owner, name).transform;
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            var concrete = Concrete.TryGetValue(type, out var c) ? c : type;
+            if (concrete.IsAbstract || depth > 3) return null;
+            var go = Child(owner, name);
+            var component = go.AddComponent(concrete);
+            foreach (var companion in Companions.Where(p => p.Key.IsAssignableFrom(concrete)).SelectMany(p => p.Value))
+                if (go.GetComponent(companion) == null) go.AddComponent(companion);
+            if (concrete.Assembly == Project) FillObject(component, go, "", new Dictionary<string, int>(), depth + 1);
+            return component;
+        }
+        if (typeof(ScriptableObject).IsAssignableFrom(type))
+        {
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            asset.name = name;
+            FillObject(asset, owner, name + ".", new Dictionary<string, int>(), depth + 1);
+            return asset;
+        }
+        if (type == typeof(Texture2D)) return new Texture2D(1, 1) { name = name };
+        if (typeof(Object).IsAssignableFrom(type))
+            return type.IsAbstract ? null : Blank((Object)Activator.CreateInstance(type, true), name);
+        if (type.IsArray)
+        {
+            var array = Array.CreateInstance(type.GetElementType(), size);
+            for (var i = 0; i < size; i++) array.SetValue(Make(type.GetElementType(), name + i, owner, 0, depth), i);
+            return array;
+        }
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            var list = (IList)Activator.CreateInstance(type);
+            for (var i = 0; i < size; i++) list.Add(Make(type.GetGenericArguments()[0], name + i, owner, 0, depth));
+            return list;
+        }
+        if (!type.IsClass || type.IsAbstract || !type.IsSerializable || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null)
+            return null;
+        var plain = Activator.CreateInstance(type, true);
+        if (type.Assembly == Project) FillObject(plain, owner, name + ".", new Dictionary<string, int>(), depth + 1);
+        return plain;
+    }
+
+    static Object Blank(Object asset, string name)
+    {
+        asset.name = name;
+        return asset;
+    }
+}
