@@ -164,6 +164,7 @@ public static class Program
                 var line = c switch
                 {
                     UIAlertDialog _ or UIConfirmDialog _ or UILoadingDialog _ or UIProgressDialog _ => "[dialog " + c.GetType().Name + "]",
+                    TMP_InputField i when i.contentType == TMP_InputField.ContentType.Password => "[input, password] " + new string('*', i.text.Length),
                     TMP_InputField i => "[input] " + i.text,
                     InputField i => "[input] " + i.text,
                     TMP_Dropdown d => "[select] " + string.Join(" | ", d.options.Select((o, n) => (n == d.value ? "*" : "") + o.text)),

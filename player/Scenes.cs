@@ -19,6 +19,7 @@ public static class Scenes
     {
         Engine.RegisterScene("SplashScene", BuildSplashScene);
         Engine.RegisterScene("SignInScene", BuildSignInScene);
+        Engine.RegisterScene("HomeScene", BuildHomeScene);
     }
 
     static void BuildSplashScene()
@@ -50,9 +51,15 @@ public static class Scenes
     {
         var scene = new GameObject("SignInScene").AddComponent<SignInScene>();
         scene.inputPassword = Child(scene.gameObject, "InputPassword").AddComponent<TMP_InputField>();
+        scene.inputPassword.contentType = TMP_InputField.ContentType.Password;
         Fill(scene);
         scene.signUpPanel.SetActive(false);
         scene.signUpDialog.gameObject.SetActive(false);
+    }
+
+    static void BuildHomeScene()
+    {
+        Fill(new GameObject("HomeScene").AddComponent<HomeScene>());
     }
 
     static GameObject DialogPrefab<T>(string name) where T : MonoBehaviour

@@ -19,10 +19,11 @@ public sealed class Host
 {
     public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "player-tests");
 
-    public Host(string proxy = "http://127.0.0.1:9")
+    /// <summary>A fresh install, or with keep a restart on the data of the last run.</summary>
+    public Host(string proxy = "http://127.0.0.1:9", bool keep = false)
     {
         HttpClient.DefaultProxy = new WebProxy(proxy);
-        if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+        if (!keep && Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
         Engine.Reset(DataPath);
         Engine.LogWriter = null;
         Scenes.RegisterAll();
@@ -62,4 +63,26 @@ public sealed class Host
         Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).LastOrDefault();
 
     public static string Screen => Program.Show();
+
+    /// <summary>The toast on screen, or null.</summary>
+    public static string Toast => ToastManager.Instance.container.GetComponentInChildren<TMPro.TMP_Text>()?.text;
+
+    /// <summary>Starts the app against the server stand-in and waits for the sign-in screen.</summary>
+    public static Host Online(bool keep = false)
+    {
+        var host = new Host(ServerStandIn.Proxy, keep).Load("SplashScene");
+        Assert.True(host.RunUntil(() => Engine.ActiveScene == "SignInScene" && Active<SignInScene>() != null));
+        host.Run(0.1);
+        return host;
+    }
+
+    /// <summary>Types the pair into the sign-in form and presses the sign-in button.</summary>
+    public Host SignIn(string email, string password)
+    {
+        var scene = Active<SignInScene>();
+        scene.inputEmail.text = email;
+        scene.inputPassword.text = password;
+        scene.OnLoginClick();
+        return this;
+    }
 }
