@@ -5,6 +5,7 @@
 //   set Type.field.member value                              moves a slider, ticks a toggle…
 //   key KeyCode | wait seconds | show | quit
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -43,7 +44,8 @@ public static class Program
             var now = clock.Elapsed.TotalSeconds;
             Engine.Step((float)(now - last));
             last = now;
-            while (!Engine.QuitRequested && now >= waitUntil && lines.TryTake(out var line))
+            // One command a frame, as input comes to a game frame by frame.
+            if (!Engine.QuitRequested && now >= waitUntil && lines.TryTake(out var line))
             {
                 var wait = Run(line.Trim());
                 if (wait < 0) return 0;
@@ -89,7 +91,8 @@ public static class Program
         var target = (object)Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Component>())
             .LastOrDefault(c => c.GetType().Name == names[0]) ?? throw new Exception("no active " + names[0]);
         foreach (var name in names.Skip(1).Take(names.Length - 1 - trailing))
-            target = Member(target.GetType(), name)?.GetValue(target) ?? throw new Exception(name + " is not set");
+            target = (target is IList list && int.TryParse(name, out var index) ? list[index] : Member(target.GetType(), name)?.GetValue(target))
+                ?? throw new Exception(name + " is not set");
         rest = names.Skip(names.Length - trailing).ToArray();
         return target;
     }
@@ -127,10 +130,12 @@ public static class Program
         switch (Find(path, 0, out _))
         {
             case TMP_InputField tmp:
+                tmp.Select();
                 tmp.text = text;
                 tmp.onEndEdit.Invoke(text);
                 break;
             case InputField input:
+                input.Select();
                 input.text = text;
                 input.onEndEdit.Invoke(text);
                 break;
@@ -175,6 +180,7 @@ public static class Program
                     Slider s => "[slider] " + s.value.ToString("0.##", CultureInfo.InvariantCulture),
                     _ => null,
                 };
+                if (line != null && go == UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject) line += "   (focused)";
                 if (line != null) screen.WriteLine((path.Contains("/toast") ? "[toast] " : "") + path + ": " + line.Replace("\n", "\n    "));
             }
         }

@@ -49,12 +49,81 @@ public static class Scenes
 
     static void BuildSignInScene()
     {
-        var scene = new GameObject("SignInScene").AddComponent<SignInScene>();
-        scene.inputPassword = Child(scene.gameObject, "InputPassword").AddComponent<TMP_InputField>();
+        var root = new GameObject("SignInScene");
+        root.AddComponent<Canvas>();
+        var scene = root.AddComponent<SignInScene>();
+        var signInForm = Child(root, "SignInForm");
+        scene.inputEmail = TextInput(signInForm, "inputEmail");
+        scene.inputPassword = TextInput(signInForm, "InputPassword");
         scene.inputPassword.contentType = TMP_InputField.ContentType.Password;
+        scene.chkRememberMe = Fill(Child(signInForm, "chkRememberMe").AddComponent<UICheckBox>());
+        scene.signUpPanel = Child(root, "signUpPanel");
+        var panel = BuildSignUpPanel(scene.signUpPanel, scene);
+        scene.signUpDialog = Child(root, "signUpDialog").AddComponent<RegisterDialog>();
+        scene.signUpDialog.licenseKey = Fill(Child(scene.signUpDialog.gameObject, "licenseKey").AddComponent<LicenseKey>(), ("inputFields", 8));
+        foreach (var box in scene.signUpDialog.licenseKey.inputFields)
+            box.onValueChanged.AddPersistentListener(scene.signUpDialog.licenseKey, nameof(LicenseKey.OnTextChange), box);
+        Fill(scene.signUpDialog).onCompeleted.AddPersistentListener(scene, nameof(SignInScene.OnCompeleted));
         Fill(scene);
+        var tabs = Child(root, "TabNavigation").AddComponent<TabNavigation>();
+        tabs.eventSystem = scene.eventSystem;
+        tabs.forms = new[] { signInForm, scene.signUpPanel };
+        Fill(Child(root, "Footer").AddComponent<UIFooter>());
         scene.signUpPanel.SetActive(false);
         scene.signUpDialog.gameObject.SetActive(false);
+    }
+
+    /// <summary>The register form, its fields in the order the form shows them, wired as the scene wires them.</summary>
+    static SignUpPanel BuildSignUpPanel(GameObject form, SignInScene scene)
+    {
+        var panel = form.AddComponent<SignUpPanel>();
+        panel.provincePicker = Picker(form, "provincePicker", panel, nameof(SignUpPanel.OnProvinceChange));
+        panel.wardAutocomplete = Autocomplete(form, "wardAutocomplete");
+        panel.wardAutocomplete.onTextChanged.AddPersistentListener(panel, nameof(SignUpPanel.OnWardTextChanged));
+        panel.wardAutocomplete.onInputSelected.AddPersistentListener(panel, nameof(SignUpPanel.OnWardInputSelected));
+        panel.wardAutocomplete.onSelected.AddPersistentListener(panel, nameof(SignUpPanel.OnWardSelected));
+        panel.schoolLevelPicker = Picker(form, "schoolLevelPicker", panel, nameof(SignUpPanel.OnSchoolLevelChanged));
+        panel.gradePicker = Picker(form, "gradePicker", panel, null);
+        panel.schoolPicker = Picker(form, "schoolPicker", panel, null);
+        panel.teacherNameInput = TextInput(form, "teacherNameInput", panel, nameof(SignUpPanel.OnTeacherNameEndEdit));
+        panel.emailInput = TextInput(form, "emailInput", panel, nameof(SignUpPanel.OnEmailEndEdit));
+        panel.telInput = TextInput(form, "telInput", panel, nameof(SignUpPanel.OnTelEndEdit));
+        panel.passwordInput = TextInput(form, "passwordInput", panel, nameof(SignUpPanel.OnPasswordEndEdit));
+        panel.passwordInput.contentType = TMP_InputField.ContentType.Password;
+        panel.rePasswordInput = TextInput(form, "rePasswordInput", panel, nameof(SignUpPanel.OnRePasswordEndEdit));
+        panel.rePasswordInput.contentType = TMP_InputField.ContentType.Password;
+        panel.studentNumInput = TextInput(form, "studentNumInput", panel, nameof(SignUpPanel.OnStudentNumEndEdit));
+        panel.classNameInput = TextInput(form, "classNameInput");
+        Fill(panel).OnPreSignUp.AddPersistentListener(scene, nameof(SignInScene.OnRegisterSubmit));
+        return panel;
+    }
+
+    static TMP_InputField TextInput(GameObject parent, string name, Object target = null, string onEndEdit = null)
+    {
+        var input = Child(parent, name).AddComponent<TMP_InputField>();
+        if (onEndEdit != null) input.onEndEdit.AddPersistentListener(target, onEndEdit);
+        return input;
+    }
+
+    static UISelect Picker(GameObject parent, string name, Object target, string onChange)
+    {
+        var select = Fill(Child(parent, name).AddComponent<UISelect>());
+        select.gameObject.AddComponent<TMP_Dropdown>();
+        if (onChange != null) select.OnChange.AddPersistentListener(target, onChange);
+        return select;
+    }
+
+    /// <summary>UIAutocomplete's own layout: an Input, and an inactive Template with Viewport/Content/Item.</summary>
+    static UIAutocomplete Autocomplete(GameObject parent, string name)
+    {
+        var go = Child(parent, name);
+        Child(go, "Input").AddComponent<TMP_InputField>();
+        var template = Child(go, "Template");
+        var item = Child(Child(Child(template, "Viewport"), "Content"), "Item");
+        item.AddComponent<Toggle>();
+        Child(item, "Label").AddComponent<TextMeshProUGUI>();
+        template.SetActive(false);
+        return Fill(go.AddComponent<UIAutocomplete>());
     }
 
     static void BuildHomeScene()
