@@ -91,11 +91,14 @@ public static class Program
         var target = (object)Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Component>())
             .LastOrDefault(c => c.GetType().Name == names[0]) ?? throw new Exception("no active " + names[0]);
         foreach (var name in names.Skip(1).Take(names.Length - 1 - trailing))
-            target = (target is IList list && int.TryParse(name, out var index) ? list[index] : Member(target.GetType(), name)?.GetValue(target))
+            target = (target is IList list && int.TryParse(name, out var index) ? list[index] : Value(target, name))
                 ?? throw new Exception(name + " is not set");
         rest = names.Skip(names.Length - trailing).ToArray();
         return target;
     }
+
+    static object Value(object target, string name) =>
+        Member(target.GetType(), name)?.GetValue(target) ?? target.GetType().GetProperty(name)?.GetValue(target);
 
     static FieldInfo Member(System.Type type, string name)
     {
@@ -132,6 +135,7 @@ public static class Program
             case TMP_InputField tmp:
                 tmp.Select();
                 tmp.text = text;
+                tmp.onSubmit.Invoke(text);
                 tmp.onEndEdit.Invoke(text);
                 break;
             case InputField input:
@@ -178,6 +182,9 @@ public static class Program
                     Toggle t => "[toggle] " + (t.isOn ? "on" : "off"),
                     UICheckBox b => "[check] " + (b.IsChecked ? "on" : "off"),
                     Slider s => "[slider] " + s.value.ToString("0.##", CultureInfo.InvariantCulture),
+                    Image i when i.sprite != null => "[image] " + i.sprite.name,
+                    AudioSource a when a.isPlaying => "[audio] " + a.clip.name + " playing, volume " + a.volume.ToString("0.##", CultureInfo.InvariantCulture),
+                    Camera cam => "[camera] " + cam.rect,
                     _ => null,
                 };
                 if (line != null && go == UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject) line += "   (focused)";

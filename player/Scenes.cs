@@ -128,7 +128,62 @@ public static class Scenes
 
     static void BuildHomeScene()
     {
-        Fill(new GameObject("HomeScene").AddComponent<HomeScene>());
+        var root = new GameObject("HomeScene");
+        root.AddComponent<Canvas>();
+        root.AddComponent<CanvasScaler>();
+        var home = root.AddComponent<HomeScene>();
+        Fill(home).exitButton.onClick.AddPersistentListener(home, nameof(HomeScene.showConfirm));
+
+        var tabs = Child(root, "Tabs").AddComponent<TabManager>();
+        tabs.gradeDropdown = home.gradeDropdown;
+        tabs.topicDropdown = Picker(root, "topicDropdown", null, null);
+        tabs.searchInput = home.searchInput;
+        tabs.tabs = new[] { Tab("lesson", TabContent<LessonPanel>("LessonPanel")), Tab("topic", TabContent<TopicPanel>("TopicPanel")) };
+        Fill(tabs);
+
+        var settings = Child(root, "SettingPanel").AddComponent<SettingPanel>();
+        settings.ResolutionDropDown = Picker(settings.gameObject, "ResolutionDropDown", settings, nameof(SettingPanel.OnResolutionDropDownChanged));
+        settings.ChangeInforPanel = Child(settings.gameObject, "ChangeInforPanel").AddComponent<ChangeInformationPanel>();
+        settings.ChangeInforPanel.gameObject.AddComponent<CanvasGroup>().alpha = 0;
+        settings.ChangeInforPanel.gradePicker = Picker(settings.ChangeInforPanel.gameObject, "gradePicker", null, null);
+        Fill(settings.ChangeInforPanel).gameObject.SetActive(false);
+        settings.ChangeInforPanel.transform.localScale = Vector3.zero;
+        settings.ChangeInformationBtn = Child(settings.gameObject, "ChangeInformationBtn").AddComponent<Button>();
+        settings.ChangeInformationBtn.gameObject.AddComponent<Image>();
+        settings.ChangeInformationBtn.gameObject.AddComponent<UIAlphaButton>();
+        settings.ChangeInformationBtn.onClick.AddPersistentListener(settings, nameof(SettingPanel.ShowChangeInformationPanel));
+        Fill(settings);
+
+        var camera = new GameObject("Main Camera");
+        camera.AddComponent<Camera>();
+        camera.AddComponent<FixCameraRatioUtil>().mCanvas = root;
+    }
+
+    static TabManager.Tab Tab(string name, GameObject content) =>
+        new TabManager.Tab { name = name, contentPrefab = content };
+
+    /// <summary>A tab's content prefab: a lesson list whose rows have the children that the panel looks up.</summary>
+    static GameObject TabContent<T>(string name) where T : MonoBehaviour
+    {
+        var content = Engine.NewPrefab(name);
+        var panel = content.AddComponent<T>();
+        var row = Engine.NewPrefab("LessonItem");
+        Child(row, "Background").AddComponent<Image>();
+        var box = Child(Child(Child(row, "TitleBackground"), "Content"), "Box");
+        Child(box, "LessonName").AddComponent<TextMeshProUGUI>();
+        Child(Child(box, "LessonNumber"), "LessonNumberText").AddComponent<TextMeshProUGUI>();
+        var icons = Child(row, "IconsGroup");
+        foreach (var icon in new[] { "Lock", "Check", "Pen" }) Child(icons, icon).AddComponent<Image>();
+        Child(row, "LessonButton").AddComponent<Button>();
+        typeof(T).GetField("lessonItemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, row);
+        Fill(panel, ("icons", 3));
+        // The icon sprites by what they show: lock, done, pen; each lit or dim.
+        var iconSprites = (IList)typeof(T).GetField("icons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+        for (var i = 0; i < 3; i++)
+            foreach (var lit in new[] { "activeImg", "inactiveImg" })
+                ((Sprite)iconSprites[i].GetType().GetField(lit).GetValue(iconSprites[i])).name =
+                    new[] { "lock", "done", "pen" }[i] + (lit == "activeImg" ? "-on" : "-off");
+        return content;
     }
 
     static GameObject DialogPrefab<T>(string name) where T : MonoBehaviour
@@ -183,9 +238,20 @@ public static class Scenes
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.IsNotSerialized
-                    || f.IsDefined(typeof(HideInInspector)) || f.GetValue(target) != null && !sizes.ContainsKey(f.Name)) continue;
-                var value = Make(f.FieldType, prefix + f.Name, owner, sizes.TryGetValue(f.Name, out var n) ? n : 0, depth);
-                if (value != null) f.SetValue(target, value);
+                    || f.IsDefined(typeof(HideInInspector))) continue;
+                var value = f.GetValue(target);
+                if (value == null || sizes.ContainsKey(f.Name))
+                {
+                    value = Make(f.FieldType, prefix + f.Name, owner, sizes.TryGetValue(f.Name, out var n) ? n : 0, depth);
+                    if (value != null) f.SetValue(target, value);
+                }
+                else if (value is IList items && !(value is string))
+                {
+                    // Entries set by hand get the rest of their fields filled too.
+                    for (var i = 0; i < items.Count; i++)
+                        if (items[i] != null && items[i].GetType().Assembly == Project && !(items[i] is Object))
+                            FillObject(items[i], owner, prefix + f.Name + i + ".", new Dictionary<string, int>(), depth + 1);
+                }
             }
     }
 

@@ -54,7 +54,7 @@ public class HomeScene : MonoBehaviour
             // Trial users show "-" as their role, except the shared trial address, which shows the
             // role name.
             if ("Trial".Equals(role?.name, StringComparison.OrdinalIgnoreCase) && 
-                !"trial@mail.example".Equals(user.email, StringComparison.OrdinalIgnoreCase)) {
+                !"trial@trial-account.example".Equals(user.email, StringComparison.OrdinalIgnoreCase)) {
                 roleName.text = "-";
             } else {
                 // If role is null this yields null text. If display_name is null it throws.

@@ -106,8 +106,8 @@ public class SettingPanel : MonoBehaviour
         FileUtil.DeleteDirectory(AppConstants.ExtractDir, true);
 
         // delete version of all lesson zip downloaded
-        PlayerPrefs.DeleteKey("s3.asset.audio.version");
-        PlayerPrefs.DeleteKey("s3.asset.background.version");
+        ES3.DeleteKey("s3.asset.audio.version");
+        ES3.DeleteKey("s3.asset.background.version");
 
         Singleton<DialogManager>.Instance.ShowAlert("Xóa những bài học đã tải thành công.", null);
     }

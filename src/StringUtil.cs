@@ -47,21 +47,19 @@ public static class StringUtil
     }
 
     /// <summary>
-    /// Turns HTML into display lines, one per block (paragraph, heading, list item or div). A
-    /// &lt;br&gt; inside a block becomes a line break, bold, italic and underline are kept as rich
-    /// text, other tags are dropped and entities decoded. Null gives an empty list.
+    /// Turns HTML into display lines, each ending with a line break: one per paragraph, heading,
+    /// list item, div or &lt;br&gt;. Bold, italic and underline are kept as rich text, other tags
+    /// are dropped and entities decoded. Null gives an empty list.
     /// </summary>
     public static List<string> ParserHTML(string html)
     {
         var lines = new List<string>();
         if (string.IsNullOrEmpty(html)) return lines;
-        var text = Regex.Replace(html, @"\r?\n", " ");
-        text = Regex.Replace(text, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
-        foreach (var block in Regex.Split(text, @"</?(?:p|div|li|h[1-6]|ul|ol)\b[^>]*>", RegexOptions.IgnoreCase))
+        var text = Regex.Replace(html, @"\s+", " ");
+        foreach (var block in Regex.Split(text, @"<br\s*/?>|</?(?:p|div|li|h[1-6]|ul|ol)\b[^>]*>", RegexOptions.IgnoreCase))
         {
-            var line = Regex.Replace(block, @"<(?!/?[biu]>)[^>]*>", "", RegexOptions.IgnoreCase);
-            line = Regex.Replace(WebUtility.HtmlDecode(line), @"[ \t\u00a0]*\n[ \t\u00a0]*", "\n").Trim();
-            if (line.Length > 0) lines.Add(line);
+            var line = WebUtility.HtmlDecode(Regex.Replace(block, @"<(?!/?[biu]>)[^>]*>", "", RegexOptions.IgnoreCase)).Trim();
+            if (line.Length > 0) lines.Add(line + "\n");
         }
         return lines;
     }

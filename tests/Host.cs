@@ -76,6 +76,22 @@ public sealed class Host
         return host;
     }
 
+    public const string Teacher = "teacher@school.example", TeacherPassword = "matkhau123";
+
+    /// <summary>Signs in online (the teacher by default) and waits until the home screen has started.</summary>
+    public static Host Home(string email = Teacher, string password = TeacherPassword)
+    {
+        var host = Online().SignIn(email, password);
+        host.WaitForHome();
+        return host;
+    }
+
+    public void WaitForHome()
+    {
+        Assert.True(RunUntil(() => Engine.ActiveScene == "HomeScene" && Active<HomeScene>()?.username.text.Length > 0));
+        Run(0.1);
+    }
+
     /// <summary>Types the pair into the sign-in form and presses the sign-in button.</summary>
     public Host SignIn(string email, string password)
     {

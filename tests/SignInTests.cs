@@ -9,13 +9,12 @@ using Xunit;
 
 public class SignInTests
 {
-    const string Teacher = "teacher@school.example", TeacherPassword = "matkhau123";
+    const string Teacher = Host.Teacher, TeacherPassword = Host.TeacherPassword;
 
     static JObject ServerData => JObject.Parse(File.ReadAllText(Path.Combine(
         AppContext.BaseDirectory, "..", "..", "..", "..", "stubs", "Server", "data.json")));
 
-    static void WaitForHome(Host host) =>
-        Assert.True(host.RunUntil(() => Engine.ActiveScene == "HomeScene" && Host.Active<HomeScene>()?.username.text.Length > 0));
+    static void WaitForHome(Host host) => host.WaitForHome();
 
     [Fact]
     public void OnlineStartSyncsTheEightTablesAndOpensSignIn()

@@ -49,4 +49,9 @@ public static class ES3
     public static T Load<T>(string key, T defaultValue) => KeyExists(key) ? Load<T>(key) : defaultValue;
 
     public static bool KeyExists(string key) => Values.ContainsKey(key);
+
+    public static void DeleteKey(string key)
+    {
+        if (Values.Remove(key)) File.WriteAllText(FilePath, Values.ToString());
+    }
 }
