@@ -97,7 +97,17 @@ public static class Program
         return target;
     }
 
-    static object Value(object target, string name) =>
+    /// <summary>A field or property; on a scene object also a child (by name or number) or a member of one of its components.</summary>
+    static object Value(object target, string name)
+    {
+        var value = Own(target, name);
+        if (value != null || !(target is Component || target is GameObject)) return value;
+        var transform = (target as Component)?.transform ?? ((GameObject)target).transform;
+        if (int.TryParse(name, out var index)) return index < transform.childCount ? transform.GetChild(index) : null;
+        return (object)transform.Find(name) ?? transform.gameObject.GetComponents<Component>().Select(c => Own(c, name)).FirstOrDefault(v => v != null);
+    }
+
+    static object Own(object target, string name) =>
         Member(target.GetType(), name)?.GetValue(target) ?? target.GetType().GetProperty(name)?.GetValue(target);
 
     static FieldInfo Member(System.Type type, string name)
@@ -172,7 +182,7 @@ public static class Program
             {
                 var line = c switch
                 {
-                    UIAlertDialog _ or UIConfirmDialog _ or UILoadingDialog _ or UIProgressDialog _ => "[dialog " + c.GetType().Name + "]",
+                    UIAlertDialog _ or UIConfirmDialog _ or UILoadingDialog _ or UIProgressDialog _ or UILessonDialog _ => "[dialog " + c.GetType().Name + "]",
                     TMP_InputField i when i.contentType == TMP_InputField.ContentType.Password => "[input, password] " + new string('*', i.text.Length),
                     TMP_InputField i => "[input] " + i.text,
                     InputField i => "[input] " + i.text,
@@ -182,7 +192,8 @@ public static class Program
                     Toggle t => "[toggle] " + (t.isOn ? "on" : "off"),
                     UICheckBox b => "[check] " + (b.IsChecked ? "on" : "off"),
                     Slider s => "[slider] " + s.value.ToString("0.##", CultureInfo.InvariantCulture),
-                    Image i when i.sprite != null => "[image] " + i.sprite.name,
+                    Image i when i.sprite != null => "[image] " + i.sprite.name + (go.GetComponent<CanvasGroup>()?.alpha < 1 ? " (alpha " + go.GetComponent<CanvasGroup>().alpha.ToString("0.##", CultureInfo.InvariantCulture) + ")" : ""),
+                    UnityEngine.Video.VideoPlayer v when v.isPlaying => "[video] " + System.IO.Path.GetFileName(v.url ?? v.clip?.name) + " playing",
                     AudioSource a when a.isPlaying => "[audio] " + a.clip.name + " playing, volume " + a.volume.ToString("0.##", CultureInfo.InvariantCulture),
                     Camera cam => "[camera] " + cam.rect,
                     _ => null,

@@ -9,7 +9,9 @@ using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using UnityStandIn;
 using Object = UnityEngine.Object;
 
@@ -20,6 +22,10 @@ public static class Scenes
         Engine.RegisterScene("SplashScene", BuildSplashScene);
         Engine.RegisterScene("SignInScene", BuildSignInScene);
         Engine.RegisterScene("HomeScene", BuildHomeScene);
+        Engine.RegisterScene("LessonScene", BuildLessonScene);
+        foreach (var level in new[] { "junior", "major", "preschool" })
+            Addressables.Register("lesson_dialog_" + level, LessonDialogPrefab());
+        Addressables.Register("title_card", TitleCardPrefab());
     }
 
     static void BuildSplashScene()
@@ -31,6 +37,9 @@ public static class Scenes
         dialogs.confirmRefab = DialogPrefab<UIConfirmDialog>("ConfirmDialog");
         dialogs.loadingRefab = DialogPrefab<UILoadingDialog>("LoadingDialog");
         dialogs.progressRefab = DialogPrefab<UIProgressDialog>("ProgressDialog");
+        dialogs.juniorLessonAssetRef = new AssetReferenceT<GameObject>("lesson_dialog_junior");
+        dialogs.majorLessonAssetRef = new AssetReferenceT<GameObject>("lesson_dialog_major");
+        dialogs.preschoolLessonAssetRef = new AssetReferenceT<GameObject>("lesson_dialog_preschool");
         var toasts = app.AddComponent<ToastManager>();
         toasts.container = Child(app, "toasts").transform;
         toasts.toastPrefab = Engine.NewPrefab("toast");
@@ -186,6 +195,101 @@ public static class Scenes
         return content;
     }
 
+    static void BuildLessonScene()
+    {
+        var root = new GameObject("LessonScene");
+        root.AddComponent<Canvas>();
+        var scene = root.AddComponent<LessonScene>();
+        scene.introPanel = Panel<IntroPanel>(root, "IntroPanel");
+        scene.introPanel.videoAssetRefs = VideoRefs("intro_grade", 12);
+        scene.introPanel.thematicClipAssetRefs = VideoRefs("intro_school_level", 3);
+        scene.partTitlePanel = Panel<PartTitlePanel>(root, "PartTitlePanel");
+        scene.partTitlePanel.settings = new[] { "default", "custom_sprite" }
+            .Select(id => new PartTitleSetting { id = id, assetRef = new AssetReferenceGameObject("title_card"), overrideText = true }).ToList();
+        scene.partTitleVideoPanel = Panel<PartTitleVideoPanel>(root, "PartTitleVideoPanel");
+        scene.photoSlidePanel = Panel<PhotoSlidePanel>(root, "PhotoSlidePanel");
+        scene.photoSlidePanel.uiPhotoSlide = PhotoSlide(scene.photoSlidePanel.gameObject, "uiPhotoSlide");
+        scene.photoSlideVideoPanel = Panel<PhotoSlideVideoPanel>(root, "PhotoSlideVideoPanel");
+        scene.photoSlideVideoPanel.slideView = PhotoSlide(scene.photoSlideVideoPanel.gameObject, "slideView").gameObject;
+        scene.photoSlideVideoPanel.videoTimeline = Timeline(scene.photoSlideVideoPanel.gameObject, "videoTimeline");
+        scene.photoSlideVideoPanel.dotActiveRef = new AssetReferenceT<Sprite>("dot_active");
+        scene.photoSlideVideoPanel.dotInactiveRef = new AssetReferenceT<Sprite>("dot_inactive");
+        scene.photoSlideVideoPanel.dotVActiveRef = new AssetReferenceT<Sprite>("dot_video_active");
+        scene.photoSlideVideoPanel.dotVInactiveRef = new AssetReferenceT<Sprite>("dot_video_inactive");
+        scene.videoStoryPanel = Panel<VideoStoryPanel>(root, "VideoStoryPanel");
+        scene.videoStoryPanel.seeker = Timeline(scene.videoStoryPanel.gameObject, "seeker");
+        scene.outroPanel = Panel<OutroPanel>(root, "OutroPanel");
+        scene.outroPanel.videoRefs = VideoRefs("outro_grade", 12);
+        scene.outroPanel.thematicClipRefs = VideoRefs("outro_school_level", 3);
+        scene.creditPanel = Panel<CreditPanel>(root, "CreditPanel");
+        scene.teacherGuidePanel = Child(root, "TeacherGuidePanel").AddComponent<TeacherGuidePanel>();
+        scene.teacherGuidePanel.GuidedButton = Child(scene.teacherGuidePanel.gameObject, "GuideButton");
+        scene.teacherGuidePanel.GuidedPanel = Child(scene.teacherGuidePanel.gameObject, "GuidePanel");
+        var detector = Child(scene.teacherGuidePanel.gameObject, "GuidedDetector");
+        detector.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        detector.AddComponent<GraphicRaycaster>();
+        Fill(detector.AddComponent<TeacherGuide>()).teacherGuidePanel = scene.teacherGuidePanel;
+        scene.teacherGuidePanel.GuidedDetector = detector;
+        scene.teacherGuidePanel.GuidedItem = Engine.NewPrefab("GuideItem");
+        Fill(scene.teacherGuidePanel.GuidedItem.AddComponent<TeacherGuideItem>());
+        Fill(scene.teacherGuidePanel);
+        scene.setCountDownModal = Panel<SetCountDownModal>(root, "SetCountDownModal");
+        scene.slideCountDownPanel = Panel<SlideCountDownPanel>(root, "SlideCountDownPanel").gameObject;
+        scene.touchBlocker = Child(root, "TouchBlocker");
+        scene.touchBlocker.SetActive(false);
+        foreach (var panel in new MonoBehaviour[] { scene.introPanel, scene.partTitlePanel, scene.partTitleVideoPanel, scene.photoSlidePanel,
+            scene.photoSlideVideoPanel, scene.videoStoryPanel, scene.outroPanel, scene.creditPanel, scene.setCountDownModal,
+            scene.slideCountDownPanel.GetComponent<SlideCountDownPanel>(), scene })
+            Fill(panel);
+    }
+
+    /// <summary>A panel of the lesson scene, hidden until the scene shows it.</summary>
+    static T Panel<T>(GameObject parent, string name) where T : MonoBehaviour
+    {
+        var panel = Child(parent, name);
+        panel.SetActive(false);
+        return panel.AddComponent<T>();
+    }
+
+    static AssetReferenceT<VideoClip>[] VideoRefs(string key, int count) =>
+        Enumerable.Range(1, count).Select(i => new AssetReferenceT<VideoClip>(key + i)).ToArray();
+
+    /// <summary>A pager of stacked photos, with page dots; its items are faded in and out.</summary>
+    static UIPhotoSlide PhotoSlide(GameObject parent, string name)
+    {
+        var slide = Child(parent, name).AddComponent<UIPhotoSlide>();
+        slide.showDot = true;
+        slide.itemPrefab = Engine.NewPrefab("PhotoItem");
+        slide.itemPrefab.AddComponent<CanvasGroup>();
+        slide.itemPrefab.AddComponent<Image>();
+        slide.dotActiveRef = new AssetReferenceT<Sprite>("dot_active");
+        slide.dotInactiveRef = new AssetReferenceT<Sprite>("dot_inactive");
+        return Fill(slide);
+    }
+
+    /// <summary>A video's seek bar, which reports its drags.</summary>
+    static Slider Timeline(GameObject parent, string name)
+    {
+        var slider = Child(parent, name).AddComponent<Slider>();
+        slider.gameObject.AddComponent<SliderDrag>();
+        return slider;
+    }
+
+    static GameObject LessonDialogPrefab()
+    {
+        var prefab = Engine.NewPrefab("LessonDialog");
+        var dialog = Fill(prefab.AddComponent<UILessonDialog>());
+        dialog.button.onClick.AddPersistentListener(dialog, nameof(UILessonDialog.OnClick));
+        return prefab;
+    }
+
+    static GameObject TitleCardPrefab()
+    {
+        var prefab = Engine.NewPrefab("TitleCard");
+        Fill(prefab.AddComponent<PartTitleComponent>());
+        return prefab;
+    }
+
     static GameObject DialogPrefab<T>(string name) where T : MonoBehaviour
     {
         var prefab = Engine.NewPrefab(name);
@@ -200,6 +304,7 @@ public static class Scenes
     /// <summary>The components that a widget's own code expects beside it on its object.</summary>
     static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
     {
+        [typeof(VideoPlayer)] = new[] { typeof(AudioSource) },
         [typeof(UISelect)] = new[] { typeof(TMP_Dropdown) },
         [typeof(Button)] = new[] { typeof(Image) },
     };

@@ -60,7 +60,7 @@ public class PhotoSlideVideoPanel : MonoBehaviour
     {
         // This is a static callback shared by every instance. OnDestroy clears it so it does not
         // keep calling into a destroyed panel.
-        UIPageView.didMovePage = DidMovePage;
+        UIPhotoSlide.didMovePage = DidMovePage;
         uiSlideView = slideView.GetComponent<UIPhotoSlide>();
     }
 
@@ -92,7 +92,7 @@ public class PhotoSlideVideoPanel : MonoBehaviour
         videoPlayer.targetCamera = null;
         videoPlayer.url = null;
 
-        UIPageView.didMovePage = null;
+        UIPhotoSlide.didMovePage = null;
 
         ClearCoroutine();
         ClearHideSequence();

@@ -18,11 +18,11 @@ public class HomeTests
     [Fact]
     public void HomeShowsTheUserTheBackgroundAndPlaysMusic()
     {
-        Host.Home();
+        var host = Host.Home();
         var home = Host.Active<HomeScene>();
         Assert.Equal(("Nguyễn Văn An", "GIÁO VIÊN", "Đã hoàn thành 0 bài học"), (home.username.text, home.roleName.text, home.lessonFinish.text));
         Assert.Equal("background1", home.GetComponentsInChildren<UnityEngine.UI.Image>().Select(i => i.sprite?.name).First(n => n != null));
-        Assert.True(AudioManager.Instance.IsBackgroundPlaying());
+        Assert.True(host.RunUntil(() => AudioManager.Instance.IsBackgroundPlaying()));
     }
 
     [Fact]
@@ -77,6 +77,7 @@ public class HomeTests
     public void MusicSwitchedOffStaysOff()
     {
         var host = Host.Home();
+        Assert.True(host.RunUntil(() => AudioManager.Instance.IsBackgroundPlaying()));
         AudioManager.Instance.SetBackgroundEnabled(false);
         Assert.Equal(0, PlayerPrefs.GetInt("k.sound.background", 1));
         SceneManager.LoadScene("HomeScene");

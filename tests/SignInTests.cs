@@ -26,7 +26,7 @@ public class SignInTests
             if (Host.Active<SplashScene>() is SplashScene splash) labels.Add(splash.messageLabel.text);
             return Engine.ActiveScene == "SignInScene";
         }));
-        Assert.Contains("Đang đồng bộ dữ liệu (1/8)...", labels);
+        Assert.True(labels.Contains("Đang đồng bộ dữ liệu (1/8)..."), string.Join(" / ", labels));
         Assert.Contains("Đang đồng bộ dữ liệu (8/8)...", labels);
         Assert.DoesNotContain(labels, l => l.StartsWith("Đang tải phiên bản cập nhật"));
     }

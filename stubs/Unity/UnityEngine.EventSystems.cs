@@ -48,6 +48,10 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
     }
 
+    public interface IEventSystemHandler { }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }

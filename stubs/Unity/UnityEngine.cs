@@ -939,7 +939,32 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default;
-            return JsonConvert.DeserializeObject<T>(json, _settings);
+            var result = JsonConvert.DeserializeObject<T>(json, _settings);
+            NoNulls(result, 0);
+            return result;
+        }
+
+        /// <summary>Unity's serializer has no null for nested serializable classes, lists and
+        /// arrays: a missing or null one comes back new and empty (to a depth of 10).</summary>
+        static void NoNulls(object obj, int depth)
+        {
+            if (obj == null || depth > 10 || obj is string || obj.GetType().IsPrimitive) return;
+            if (obj is IEnumerable items)
+            {
+                foreach (var item in items) NoNulls(item, depth + 1);
+                return;
+            }
+            foreach (var f in Cloner.SerializedFields(obj.GetType()))
+            {
+                var type = f.FieldType;
+                var value = f.GetValue(obj);
+                if (value == null && type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (value == null && type != typeof(string) && type.IsClass && !type.IsAbstract && type.IsSerializable
+                    && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                    value = Activator.CreateInstance(type);
+                if (value != null) f.SetValue(obj, value);
+                NoNulls(value, depth + 1);
+            }
         }
     }
 }
