@@ -114,7 +114,7 @@ public static class Program
     {
         for (var t = type; t != null; t = t.BaseType)
         {
-            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
             if (f != null) return f;
         }
         return null;
@@ -124,6 +124,7 @@ public static class Program
     {
         type = Nullable.GetUnderlyingType(type) ?? type;
         if (value == "null") return null;
+        if (type == typeof(GameObject)) return Engine.SceneObjects().FirstOrDefault(g => g.name == value) ?? throw new Exception("no object " + value);
         if (type.IsEnum) return Enum.Parse(type, value);
         return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
     }
@@ -160,7 +161,7 @@ public static class Program
     static void Set(string path, string value)
     {
         var target = Find(path, 1, out var rest);
-        var property = target.GetType().GetProperty(rest[0], BindingFlags.Instance | BindingFlags.Public);
+        var property = target.GetType().GetProperty(rest[0], BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
         if (property != null) property.SetValue(target, Convert(value, property.PropertyType));
         else
         {
@@ -187,7 +188,7 @@ public static class Program
                     TMP_InputField i => "[input] " + i.text,
                     InputField i => "[input] " + i.text,
                     TMP_Dropdown d => "[select] " + string.Join(" | ", d.options.Select((o, n) => (n == d.value ? "*" : "") + o.text)),
-                    TMP_Text t when !string.IsNullOrEmpty(t.text) => t.text,
+                    TMP_Text t when !string.IsNullOrEmpty(t.text) => t.text + (t.fontSize != 36 ? "   (font " + t.fontSize + ")" : ""),
                     Text t when !string.IsNullOrEmpty(t.text) => t.text,
                     Toggle t => "[toggle] " + (t.isOn ? "on" : "off"),
                     UICheckBox b => "[check] " + (b.IsChecked ? "on" : "off"),

@@ -26,6 +26,7 @@ public static class Scenes
         foreach (var level in new[] { "junior", "major", "preschool" })
             Addressables.Register("lesson_dialog_" + level, LessonDialogPrefab());
         Addressables.Register("title_card", TitleCardPrefab());
+        Addressables.Register("credit_junior", CreditPrefab());
     }
 
     static void BuildSplashScene()
@@ -222,25 +223,66 @@ public static class Scenes
         scene.outroPanel.videoRefs = VideoRefs("outro_grade", 12);
         scene.outroPanel.thematicClipRefs = VideoRefs("outro_school_level", 3);
         scene.creditPanel = Panel<CreditPanel>(root, "CreditPanel");
-        scene.teacherGuidePanel = Child(root, "TeacherGuidePanel").AddComponent<TeacherGuidePanel>();
-        scene.teacherGuidePanel.GuidedButton = Child(scene.teacherGuidePanel.gameObject, "GuideButton");
-        scene.teacherGuidePanel.GuidedPanel = Child(scene.teacherGuidePanel.gameObject, "GuidePanel");
-        var detector = Child(scene.teacherGuidePanel.gameObject, "GuidedDetector");
-        detector.AddComponent<UnityEngine.EventSystems.EventSystem>();
-        detector.AddComponent<GraphicRaycaster>();
-        Fill(detector.AddComponent<TeacherGuide>()).teacherGuidePanel = scene.teacherGuidePanel;
-        scene.teacherGuidePanel.GuidedDetector = detector;
-        scene.teacherGuidePanel.GuidedItem = Engine.NewPrefab("GuideItem");
-        Fill(scene.teacherGuidePanel.GuidedItem.AddComponent<TeacherGuideItem>());
-        Fill(scene.teacherGuidePanel);
+        scene.creditPanel.juniorSchoolAssetRef = new AssetReferenceGameObject("credit_junior");
+        scene.teacherGuidePanel = TeacherGuide(root);
         scene.setCountDownModal = Panel<SetCountDownModal>(root, "SetCountDownModal");
+        Fill(scene.setCountDownModal);
+        // The panel form of the same countdown input sits in the modal, on the modal's own fields.
+        var countDownPanel = Child(scene.setCountDownModal.gameObject, "SetCountDownPanel").AddComponent<SetCountDownPanel>();
+        countDownPanel.fieldMinute = scene.setCountDownModal.fieldMinute;
+        countDownPanel.fieldSecond = scene.setCountDownModal.fieldSecond;
         scene.slideCountDownPanel = Panel<SlideCountDownPanel>(root, "SlideCountDownPanel").gameObject;
         scene.touchBlocker = Child(root, "TouchBlocker");
         scene.touchBlocker.SetActive(false);
         foreach (var panel in new MonoBehaviour[] { scene.introPanel, scene.partTitlePanel, scene.partTitleVideoPanel, scene.photoSlidePanel,
-            scene.photoSlideVideoPanel, scene.videoStoryPanel, scene.outroPanel, scene.creditPanel, scene.setCountDownModal,
+            scene.photoSlideVideoPanel, scene.videoStoryPanel, scene.outroPanel, scene.creditPanel,
             scene.slideCountDownPanel.GetComponent<SlideCountDownPanel>(), scene })
             Fill(panel);
+    }
+
+    /// <summary>
+    /// The teacher guide: its button, and the panel that slides in with the guide's title and
+    /// items. The scene's canvas detects the pointer over them (TeacherGuide on the raycaster).
+    /// </summary>
+    static TeacherGuidePanel TeacherGuide(GameObject canvas)
+    {
+        var panel = Child(canvas, "TeacherGuidePanel").AddComponent<TeacherGuidePanel>();
+        panel.GuidedButton = Child(panel.gameObject, "GuideButton");
+        panel.GuidedButton.AddComponent<Image>();
+        panel.GuidedPanel = Child(panel.gameObject, "GuidePanel");
+        panel.GuidedPanel.AddComponent<Image>();
+        panel.LessonGuided = Child(panel.GuidedPanel, "LessonGuided");
+        panel.GuideTitle = Child(panel.LessonGuided, "GuideTitle").AddComponent<TextMeshProUGUI>();
+        panel.GuidedScrollRect = Child(panel.LessonGuided, "GuidedScrollRect").AddComponent<ScrollRect>();
+        panel.GuidedParent = Child(panel.GuidedScrollRect.gameObject, "GuidedParent").transform;
+        panel.GuidedScrollRect.content = (RectTransform)panel.GuidedParent;
+        panel.GuidedItem = Engine.NewPrefab("GuideItem");
+        Fill(panel.GuidedItem.AddComponent<TeacherGuideItem>());
+        canvas.AddComponent<GraphicRaycaster>();
+        canvas.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        var detector = canvas.AddComponent<TeacherGuide>();
+        detector.viewGuide = panel.GuidedPanel;
+        detector.teacherGuidePanel = panel;
+        panel.GuidedDetector = canvas;
+        return Fill(panel);
+    }
+
+    /// <summary>The credits: the school, teacher and class, the lesson count, and a five-star rating with a comment.</summary>
+    static GameObject CreditPrefab()
+    {
+        var prefab = Engine.NewPrefab("Credit");
+        var credit = prefab.AddComponent<CreditComponent>();
+        prefab.AddComponent<CreditAnimation>();
+        Fill(credit, ("stars", 5));
+        for (var i = 0; i < 5; i++)
+        {
+            credit.stars[i].index = i;
+            credit.stars[i].onClick.AddPersistentListener(credit, nameof(CreditComponent.OnStarClick));
+        }
+        credit.sendButton.onClick.AddPersistentListener(credit, nameof(CreditComponent.OnSendClick));
+        credit.bgImageAssetRef = new AssetReferenceSprite("credit_background");
+        Fill(prefab.GetComponent<CreditAnimation>());
+        return prefab;
     }
 
     /// <summary>A panel of the lesson scene, hidden until the scene shows it.</summary>

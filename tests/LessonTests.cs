@@ -109,7 +109,7 @@ public class LessonTests
         Assert.False(slides.HasNextPage());
         Assert.True(At("PHOTO_SLIDE"));
         Press(host, KeyCode.RightArrow);
-        Assert.True(At("PHOTO_SLIDE_VIDEO"));
+        Assert.Equal("Thảo luận theo nhóm", LessonScene.Instance.GetCurrentPart().title);
     }
 
     [Fact]
@@ -139,9 +139,108 @@ public class LessonTests
     {
         var host = StartLesson();
         GoTo(host, "OUTTRO");
+        Assert.True(host.RunUntil(() => At("CREDIT")));
+        Assert.Equal("{\"lessons\":[1],\"last_lesson\":1}", WELVARIOUserRepository.Instance.FindOneByEmail(Host.Teacher).lessons);
+        LessonScene.Instance.NextPart();
         Assert.True(host.RunUntil(() => Engine.ActiveScene == "HomeScene" && Host.Active<HomeScene>()?.lessonFinish.text.Length > 0));
         Assert.Equal("Đã hoàn thành 1 bài học", Host.Active<HomeScene>().lessonFinish.text);
-        Assert.Equal("{\"lessons\":[1],\"last_lesson\":1}", WELVARIOUserRepository.Instance.FindOneByEmail(Host.Teacher).lessons);
+    }
+
+    [Fact]
+    public void TheTeachersTimePagesTheSlidesAndThePartsOwnTimerToo()
+    {
+        var host = StartLesson();
+        GoTo(host, "PHOTO_SLIDE");
+        LessonScene.Instance.NextPart();
+        Assert.True(host.RunUntil(() => Host.Active<SetCountDownModal>() != null));
+        var modal = Host.Active<SetCountDownModal>();
+        modal.fieldSecond.text = "6";
+        modal.SetCountDown();
+        host.Run(0.1);
+        Assert.Null(Host.Active<SetCountDownModal>());
+        Assert.True(At("PHOTO_SLIDE") && LessonScene.Instance.GetCurrentPart().type_countdown == 0);
+        host.Run(2.5);
+        Assert.Equal("00:04", Host.Active<SlideCountDownPanel>().text.text);
+        Assert.True(host.RunUntil(() => LessonScene.Instance.GetCurrentPart().type_countdown == 1, 5));
+
+        // The part's own 9 s over three slides: a page each 3 s, after the 4 s title and 4.1 s start.
+        host.Run(4 + 4.1 + 3 * 3 + 0.5);
+        Assert.True(At("PHOTO_SLIDE_VIDEO"));
+    }
+
+    [Fact]
+    public void CountDownInputRules()
+    {
+        var host = StartLesson();
+        GoTo(host, "PHOTO_SLIDE");
+        LessonScene.Instance.NextPart();
+        Assert.True(host.RunUntil(() => Host.Active<SetCountDownModal>() != null));
+        var modal = Host.Active<SetCountDownModal>();
+        foreach (var (minutes, seconds, toast) in new[]
+        {
+            ("một", "0", "Định dạnh số phút làm bài không hợp lệ."),
+            ("-1", "30", "Số phút làm bài phải lớn hơn hoặc bằng 0."),
+            ("1", "1.5", "Định dạnh số giây làm bài không hợp lệ."),
+            ("1", "61", "Số giây làm bài phải trong khoảng từ 0 đến 60."),
+            ("", "0", "Thời gian làm bài phải lớn hơn 0."),
+        })
+        {
+            modal.fieldMinute.text = minutes;
+            modal.fieldSecond.text = seconds;
+            modal.SetCountDown();
+            Assert.True(host.RunUntil(() => Host.Toast == toast, 5), toast);
+        }
+        modal.fieldMinute.text = "";
+        modal.fieldSecond.text = "60";
+        modal.SetCountDown();
+        host.Run(1.1);
+        Assert.Equal("00:59", Host.Active<SlideCountDownPanel>().text.text);
+    }
+
+    [Fact]
+    public void TheGuideShowsThePartsLinesAndItsFontSizeStaysInBounds()
+    {
+        var host = StartLesson();
+        GoTo(host, "PHOTO_SLIDE");
+        UnityEngine.UI.GraphicRaycaster.Hovered = Engine.SceneObjects().First(g => g.name == "GuideButton");
+        host.Run(0.5);
+        var guide = Host.Active<TeacherGuidePanel>();
+        var items = guide.GuidedParent.GetComponentsInChildren<TeacherGuideItem>();
+        Assert.Equal("Gợi ý cho giáo viên", guide.GuideTitle.text);
+        Assert.Equal(new[] { "Cho học sinh quan sát từng bức tranh. <br>Hỏi: <b>Các bạn nhỏ đang làm gì?</b>",
+            "Nhắc học sinh đi bộ trên vỉa hè và nắm tay người lớn khi qua đường." }, items.Select(i => i.Text()));
+        for (var i = 0; i < 40; i++) guide.IncreaseGuideFontsize();
+        Assert.All(items, i => Assert.Equal(64, i.content.fontSize));
+        for (var i = 0; i < 40; i++) guide.DecreaseGuideFontsize();
+        Assert.All(items, i => Assert.Equal(18, i.content.fontSize));
+
+        UnityEngine.UI.GraphicRaycaster.Hovered = null;
+        host.Run(2.5);
+        Assert.False(guide.GuidedPanel.activeSelf);
+    }
+
+    [Fact]
+    public void TheCreditsShowTheClassAndSendTheRating()
+    {
+        var host = StartLesson();
+        GoTo(host, "CREDIT");
+        Assert.True(host.RunUntil(() => Host.Active<CreditComponent>() != null));
+        var credit = Host.Active<CreditComponent>();
+        Assert.Equal(new[] { "Hà Nội", "Phường Hoàn Kiếm", "Trường Tiểu học Hoàn Kiếm", "Nguyễn Văn An", "1A", "Lớp 1", "0 bài học" },
+            new[] { credit.departmentEducation.text, credit.divisionEducation.text, credit.centerName1.text, credit.teacherName.text,
+                credit.className.text, credit.grade.text, credit.completesLessons.text });
+
+        credit.OnSendClick();
+        Assert.True(host.RunUntil(() => Host.Toast == "Hãy số sao đánh giá chất lượng bài học.", 5));
+        credit.stars[3].OnClick();
+        Assert.Equal(new[] { true, true, true, true, false }, credit.stars.Select(s => s.active));
+        credit.OnSendClick();
+        Assert.True(host.RunUntil(() => Host.Toast == "Hãy nhập nội dung phản hồi bài học.", 5));
+        credit.commnentInput.text = "Bài học rất hay.";
+        credit.OnSendClick();
+        Assert.True(host.RunUntil(() => Host.Toast == "Cảm ơn bạn đã gửi đánh giá.", 5));
+        Assert.Equal("", credit.commnentInput.text);
+        Assert.All(credit.stars, s => Assert.False(s.active));
     }
 
     [Fact]
