@@ -15,7 +15,7 @@ using UnityEngine.Video;
 using UnityStandIn;
 using Object = UnityEngine.Object;
 
-public static class Scenes
+public static partial class Scenes
 {
     public static void RegisterAll()
     {
@@ -27,6 +27,7 @@ public static class Scenes
             Addressables.Register("lesson_dialog_" + level, LessonDialogPrefab());
         Addressables.Register("title_card", TitleCardPrefab());
         Addressables.Register("credit_junior", CreditPrefab());
+        RegisterGames();
     }
 
     static void BuildSplashScene()
@@ -219,6 +220,8 @@ public static class Scenes
         scene.photoSlideVideoPanel.dotVInactiveRef = new AssetReferenceT<Sprite>("dot_video_inactive");
         scene.videoStoryPanel = Panel<VideoStoryPanel>(root, "VideoStoryPanel");
         scene.videoStoryPanel.seeker = Timeline(scene.videoStoryPanel.gameObject, "seeker");
+        scene.quizPanel = Panel<QuizPanel>(root, "QuizPanel");
+        scene.quizPanel.gameAssetRefs = Enumerable.Range(0, 12).Select(i => new AssetReferenceT<GameObject>("game_" + i)).ToArray();
         scene.outroPanel = Panel<OutroPanel>(root, "OutroPanel");
         scene.outroPanel.videoRefs = VideoRefs("outro_grade", 12);
         scene.outroPanel.thematicClipRefs = VideoRefs("outro_school_level", 3);
@@ -235,7 +238,7 @@ public static class Scenes
         scene.touchBlocker = Child(root, "TouchBlocker");
         scene.touchBlocker.SetActive(false);
         foreach (var panel in new MonoBehaviour[] { scene.introPanel, scene.partTitlePanel, scene.partTitleVideoPanel, scene.photoSlidePanel,
-            scene.photoSlideVideoPanel, scene.videoStoryPanel, scene.outroPanel, scene.creditPanel,
+            scene.photoSlideVideoPanel, scene.videoStoryPanel, scene.quizPanel, scene.outroPanel, scene.creditPanel,
             scene.slideCountDownPanel.GetComponent<SlideCountDownPanel>(), scene })
             Fill(panel);
     }
@@ -283,6 +286,14 @@ public static class Scenes
         credit.bgImageAssetRef = new AssetReferenceSprite("credit_background");
         Fill(prefab.GetComponent<CreditAnimation>());
         return prefab;
+    }
+
+    /// <summary>The game prefabs, under QuizPanel's keys: game_0 to game_11 by QuizPanel's slots.</summary>
+    static void RegisterGames()
+    {
+        var prefabs = new Func<GameObject>[] { TouchAndVotePrefab, TouchTheCarPrefab, TouchTheChildPrefab, TouchTheShapePrefab,
+            FortuneWheelPrefab, FindColumnAnswerPrefab, FindPicturePrefab, TNDSPrefab, TNKSPrefab, QuizKSPrefab, QuizMNPrefab, QuizMusicPrefab };
+        for (var i = 0; i < prefabs.Length; i++) Addressables.Register("game_" + i, prefabs[i]());
     }
 
     /// <summary>A panel of the lesson scene, hidden until the scene shows it.</summary>

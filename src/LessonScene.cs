@@ -20,6 +20,7 @@ public class LessonScene : Singleton<LessonScene>
     public PhotoSlideVideoPanel photoSlideVideoPanel;
     public VideoStoryPanel videoStoryPanel;
     public OutroPanel outroPanel;
+    public QuizPanel quizPanel;
     public CreditPanel creditPanel;
     public TeacherGuidePanel teacherGuidePanel;
     public SetCountDownModal setCountDownModal;
@@ -33,6 +34,7 @@ public class LessonScene : Singleton<LessonScene>
     private int? _nextIndex;
     private Coroutine _contentRoutine;
     private Coroutine _touchRoutine;
+    private Coroutine _gameRoutine;
     private readonly HashSet<string> _ignorePaths = new HashSet<string>();
 
     void Start()
@@ -119,6 +121,13 @@ public class LessonScene : Singleton<LessonScene>
             StopCoroutine(_contentRoutine);
             _contentRoutine = null;
         }
+        if (_gameRoutine != null)
+        {
+            StopCoroutine(_gameRoutine);
+            _gameRoutine = null;
+        }
+        quizPanel.DestroyGame();
+        quizPanel.gameObject.SetActive(false);
         introPanel.gameObject.SetActive(false);
         partTitlePanel.SetActive(false);
         partTitleVideoPanel.SetActive(false);
@@ -150,6 +159,10 @@ public class LessonScene : Singleton<LessonScene>
             case LessonPartType.CREDIT:
                 StartContentCoroutine(0f);
                 return;
+            case LessonPartType.QUIZ_GAME:
+                // The game loads while its title card shows.
+                _gameRoutine = StartCoroutine(LoadGame(GetCurrentPart().type));
+                break;
         }
         // The begin part shows the slogan asset, every other part the chapter asset, as a title
         // video when it is one, else behind the title card.
@@ -192,6 +205,13 @@ public class LessonScene : Singleton<LessonScene>
         return FileUtil.FileExists(url) ? url : null;
     }
 
+    private IEnumerator LoadGame(string game)
+    {
+        yield return quizPanel.LoadGame(game);
+        quizPanel.PreloadGame(game);
+        _gameRoutine = null;
+    }
+
     /// <summary>
     /// Shows the current part's own panel after the title card, seconds later.
     /// </summary>
@@ -207,7 +227,6 @@ public class LessonScene : Singleton<LessonScene>
     private IEnumerator ShowContent(float seconds)
     {
         yield return new WaitForSeconds(seconds);
-        _contentRoutine = null;
         partTitlePanel.SetActive(false);
         partTitleVideoPanel.SetActive(false);
         PlayPartAudio();
@@ -240,10 +259,19 @@ public class LessonScene : Singleton<LessonScene>
                 creditPanel.SetActive(true);
                 break;
             default:
-                // No game is played yet: the part is passed over.
-                NextPart();
+                quizPanel.gameObject.SetActive(true);
+                while (_gameRoutine != null)
+                {
+                    yield return null;
+                }
+                string game = GetCurrentPart().type;
+                quizPanel.OnStartGame(game);
+                // The game's own Start runs first.
+                yield return null;
+                quizPanel.StartView();
                 break;
         }
+        _contentRoutine = null;
     }
 
     /// <summary>

@@ -1,8 +1,8 @@
-using WELVARIO.Core;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
+using WELVARIO.TNDS;
 
 /// <summary>
 /// Hosts one mini-game prefab at a time. LoadGame picks the prefab and remembers the game type,

@@ -1,6 +1,5 @@
 #if QUIZ4HOSPITAL
 using DG.Tweening;
-using WELVARIO.Core;
 using WELVARIO.TouchToVote;
 using System.Collections.Generic;
 using System.IO;

@@ -101,4 +101,44 @@ public sealed class Host
         scene.OnLoginClick();
         return this;
     }
+
+    /// <summary>Opens the first lesson of the list in its dialog.</summary>
+    public static UILessonDialog OpenDialog(Host host)
+    {
+        Active<LessonPanel>().transform.Find("contentParent").GetChild(0).Find("LessonButton")
+            .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        host.Run(0.1);
+        return Active<UILessonDialog>();
+    }
+
+    /// <summary>Downloads and starts the sample lesson, and waits until its intro is over.</summary>
+    public static Host StartLesson()
+    {
+        var host = Home();
+        var dialog = OpenDialog(host);
+        dialog.OnClick();
+        Assert.True(host.RunUntil(() => dialog.buttonText.text == "BẮT ĐẦU"));
+        dialog.OnClick();
+        Assert.True(host.RunUntil(() => Active<LessonScene>()?.GetCurrentPart() != null));
+        return host;
+    }
+
+    public static bool At(string type) => LessonScene.Instance.GetCurrentPart()?.type == type;
+
+    /// <summary>Walks on to the first part of that type.</summary>
+    public static void GoTo(Host host, string type)
+    {
+        Assert.True(host.RunUntil(() =>
+        {
+            if (!At(type)) LessonScene.Instance.NextPart();
+            return At(type);
+        }));
+    }
+
+    public static void Press(Host host, KeyCode key, double seconds = 1.2)
+    {
+        Input.PressKey(key);
+        host.Run(seconds);
+    }
+
 }

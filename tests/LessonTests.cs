@@ -7,50 +7,11 @@ using Xunit;
 
 public class LessonTests
 {
-    /// <summary>Opens the first lesson of the list in its dialog.</summary>
-    static UILessonDialog OpenDialog(Host host)
-    {
-        Host.Active<LessonPanel>().transform.Find("contentParent").GetChild(0).Find("LessonButton")
-            .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        host.Run(0.1);
-        return Host.Active<UILessonDialog>();
-    }
-
-    /// <summary>Downloads and starts the sample lesson, and waits until its intro is over.</summary>
-    static Host StartLesson()
-    {
-        var host = Host.Home();
-        var dialog = OpenDialog(host);
-        dialog.OnClick();
-        Assert.True(host.RunUntil(() => dialog.buttonText.text == "BẮT ĐẦU"));
-        dialog.OnClick();
-        Assert.True(host.RunUntil(() => Host.Active<LessonScene>()?.GetCurrentPart() != null));
-        return host;
-    }
-
-    static bool At(string type) => LessonScene.Instance.GetCurrentPart()?.type == type;
-
-    /// <summary>Walks on to the first part of that type.</summary>
-    static void GoTo(Host host, string type)
-    {
-        Assert.True(host.RunUntil(() =>
-        {
-            if (!At(type)) LessonScene.Instance.NextPart();
-            return At(type);
-        }));
-    }
-
-    static void Press(Host host, KeyCode key, double seconds = 1.2)
-    {
-        Input.PressKey(key);
-        host.Run(seconds);
-    }
-
     [Fact]
     public void LessonDownloadsAndOpensFromItsDialog()
     {
         var host = Host.Home();
-        var dialog = OpenDialog(host);
+        var dialog = Host.OpenDialog(host);
         Assert.Equal(("Bài 1", "TẢI VỀ"), (dialog.lessonOrder.text, dialog.buttonText.text));
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
         dialog.OnClick();
@@ -67,28 +28,28 @@ public class LessonTests
         AppManager.Instance.connectionInternet = false;
         TabManager.Instance.searchInput.onSubmit.Invoke("");
         host.Run(0.1);
-        Assert.Equal("ĐANG KHÓA", OpenDialog(host).buttonText.text);
+        Assert.Equal("ĐANG KHÓA", Host.OpenDialog(host).buttonText.text);
     }
 
     [Fact]
     public void TheIntroPlaysThenTheFirstPartBegins()
     {
         var host = Host.Home();
-        var dialog = OpenDialog(host);
+        var dialog = Host.OpenDialog(host);
         dialog.OnClick();
         Assert.True(host.RunUntil(() => dialog.buttonText.text == "BẮT ĐẦU"));
         dialog.OnClick();
         Assert.True(host.RunUntil(() => Host.Active<IntroPanel>()?.videoPlayer.isPlaying == true));
         Assert.EndsWith("asset_grade_intro18.mp4", Host.Active<IntroPanel>().videoPlayer.url);
-        Assert.True(host.RunUntil(() => At("BEGIN") && Host.Active<IntroPanel>() == null));
+        Assert.True(host.RunUntil(() => Host.At("BEGIN") && Host.Active<IntroPanel>() == null));
         Assert.EndsWith("asset_grade_begin18.mp4", Host.Active<PartTitleVideoPanel>().videoPlayer.url);
     }
 
     [Fact]
     public void EachPartShowsItsTitleCardThenItsContent()
     {
-        var host = StartLesson();
-        Assert.True(host.RunUntil(() => At("PHOTO_SLIDE")));
+        var host = Host.StartLesson();
+        Assert.True(host.RunUntil(() => Host.At("PHOTO_SLIDE")));
         host.Run(0.2);
         Assert.Equal("Quan sát tranh", Host.Active<PartTitleComponent>().title.text);
         Assert.Null(Host.Active<PhotoSlidePanel>());
@@ -100,46 +61,46 @@ public class LessonTests
     [Fact]
     public void RightArrowPagesTheSlidesThenGoesOn()
     {
-        var host = StartLesson();
+        var host = Host.StartLesson();
         Assert.True(host.RunUntil(() => Host.Active<PhotoSlidePanel>() != null));
         var slides = Host.Active<PhotoSlidePanel>().uiPhotoSlide;
         Assert.Equal(3, slides.CountItems());
-        Press(host, KeyCode.RightArrow);
-        Press(host, KeyCode.RightArrow);
+        Host.Press(host, KeyCode.RightArrow);
+        Host.Press(host, KeyCode.RightArrow);
         Assert.False(slides.HasNextPage());
-        Assert.True(At("PHOTO_SLIDE"));
-        Press(host, KeyCode.RightArrow);
+        Assert.True(Host.At("PHOTO_SLIDE"));
+        Host.Press(host, KeyCode.RightArrow);
         Assert.Equal("Thảo luận theo nhóm", LessonScene.Instance.GetCurrentPart().title);
     }
 
     [Fact]
     public void PhotosAndTheVideoPageThroughTheSameWay()
     {
-        var host = StartLesson();
-        GoTo(host, "PHOTO_SLIDE_VIDEO");
+        var host = Host.StartLesson();
+        Host.GoTo(host, "PHOTO_SLIDE_VIDEO");
         Assert.True(host.RunUntil(() => Host.Active<PhotoSlideVideoPanel>() != null));
-        for (var i = 0; i < 4 && At("PHOTO_SLIDE_VIDEO"); i++) Press(host, KeyCode.RightArrow);
-        Assert.True(At("VIDEO_STORY"));
+        for (var i = 0; i < 4 && Host.At("PHOTO_SLIDE_VIDEO"); i++) Host.Press(host, KeyCode.RightArrow);
+        Assert.True(Host.At("VIDEO_STORY"));
     }
 
     [Fact]
     public void TheVideoStoryPlaysThenTheLessonGoesOn()
     {
-        var host = StartLesson();
-        GoTo(host, "VIDEO_STORY");
+        var host = Host.StartLesson();
+        Host.GoTo(host, "VIDEO_STORY");
         Assert.True(host.RunUntil(() => Host.Active<VideoStoryPanel>() != null));
         Assert.EndsWith("cau-chuyen.mp4", Host.Active<VideoStoryPanel>().videoPlayer.url);
         host.Run(0.2);
-        Press(host, KeyCode.RightArrow, 0.2);
-        Assert.True(At("OUTTRO"));
+        Host.Press(host, KeyCode.RightArrow, 0.2);
+        Assert.True(Host.At("TouchAndVote"));
     }
 
     [Fact]
     public void TheOutroCompletesTheLesson()
     {
-        var host = StartLesson();
-        GoTo(host, "OUTTRO");
-        Assert.True(host.RunUntil(() => At("CREDIT")));
+        var host = Host.StartLesson();
+        Host.GoTo(host, "OUTTRO");
+        Assert.True(host.RunUntil(() => Host.At("CREDIT")));
         Assert.Equal("{\"lessons\":[1],\"last_lesson\":1}", WELVARIOUserRepository.Instance.FindOneByEmail(Host.Teacher).lessons);
         LessonScene.Instance.NextPart();
         Assert.True(host.RunUntil(() => Engine.ActiveScene == "HomeScene" && Host.Active<HomeScene>()?.lessonFinish.text.Length > 0));
@@ -149,8 +110,8 @@ public class LessonTests
     [Fact]
     public void TheTeachersTimePagesTheSlidesAndThePartsOwnTimerToo()
     {
-        var host = StartLesson();
-        GoTo(host, "PHOTO_SLIDE");
+        var host = Host.StartLesson();
+        Host.GoTo(host, "PHOTO_SLIDE");
         LessonScene.Instance.NextPart();
         Assert.True(host.RunUntil(() => Host.Active<SetCountDownModal>() != null));
         var modal = Host.Active<SetCountDownModal>();
@@ -158,21 +119,21 @@ public class LessonTests
         modal.SetCountDown();
         host.Run(0.1);
         Assert.Null(Host.Active<SetCountDownModal>());
-        Assert.True(At("PHOTO_SLIDE") && LessonScene.Instance.GetCurrentPart().type_countdown == 0);
+        Assert.True(Host.At("PHOTO_SLIDE") && LessonScene.Instance.GetCurrentPart().type_countdown == 0);
         host.Run(2.5);
         Assert.Equal("00:04", Host.Active<SlideCountDownPanel>().text.text);
         Assert.True(host.RunUntil(() => LessonScene.Instance.GetCurrentPart().type_countdown == 1, 5));
 
         // The part's own 9 s over three slides: a page each 3 s, after the 4 s title and 4.1 s start.
         host.Run(4 + 4.1 + 3 * 3 + 0.5);
-        Assert.True(At("PHOTO_SLIDE_VIDEO"));
+        Assert.True(Host.At("PHOTO_SLIDE_VIDEO"));
     }
 
     [Fact]
     public void CountDownInputRules()
     {
-        var host = StartLesson();
-        GoTo(host, "PHOTO_SLIDE");
+        var host = Host.StartLesson();
+        Host.GoTo(host, "PHOTO_SLIDE");
         LessonScene.Instance.NextPart();
         Assert.True(host.RunUntil(() => Host.Active<SetCountDownModal>() != null));
         var modal = Host.Active<SetCountDownModal>();
@@ -200,8 +161,8 @@ public class LessonTests
     [Fact]
     public void TheGuideShowsThePartsLinesAndItsFontSizeStaysInBounds()
     {
-        var host = StartLesson();
-        GoTo(host, "PHOTO_SLIDE");
+        var host = Host.StartLesson();
+        Host.GoTo(host, "PHOTO_SLIDE");
         UnityEngine.UI.GraphicRaycaster.Hovered = Engine.SceneObjects().First(g => g.name == "GuideButton");
         host.Run(0.5);
         var guide = Host.Active<TeacherGuidePanel>();
@@ -222,8 +183,8 @@ public class LessonTests
     [Fact]
     public void TheCreditsShowTheClassAndSendTheRating()
     {
-        var host = StartLesson();
-        GoTo(host, "CREDIT");
+        var host = Host.StartLesson();
+        Host.GoTo(host, "CREDIT");
         Assert.True(host.RunUntil(() => Host.Active<CreditComponent>() != null));
         var credit = Host.Active<CreditComponent>();
         Assert.Equal(new[] { "Hà Nội", "Phường Hoàn Kiếm", "Trường Tiểu học Hoàn Kiếm", "Nguyễn Văn An", "1A", "Lớp 1", "0 bài học" },
@@ -246,7 +207,7 @@ public class LessonTests
     [Fact]
     public void TheWalkStaysAtTheFirstPartLeavesAfterTheLastAndTypesEachPart()
     {
-        var host = StartLesson();
+        var host = Host.StartLesson();
         var scene = LessonScene.Instance;
         var parts = StudyManager.Instance.LessonPlay.parts;
         parts.Clear();

@@ -6,7 +6,6 @@ using WELVARIO.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using DG.Tweening;
-using StringExtensions = WELVARIO.StringExtensions;
 using System.IO;
 using System.Linq;
 using System;

@@ -228,7 +228,7 @@ namespace WELVARIO.Fortune
             // A single word gets 100 columns so it stays on one line.
             if(words.Length <= 1)
             {
-                boxAnswer.attachMent.GetComponent<UIGrid>().col = 100;
+                boxAnswer.attachment.GetComponent<UIGrid>().col = 100;
             }
             else
             {
@@ -240,14 +240,14 @@ namespace WELVARIO.Fortune
                     total += words[i].Length;
                     if (total > boxAnswer.limitCol)
                     {
-                        boxAnswer.attachMent.GetComponent<UIGrid>().col = total - words[i].Length;
+                        boxAnswer.attachment.GetComponent<UIGrid>().col = total - words[i].Length;
                         break;
                     }
                 }
             }
 
             // Spaces are removed, so each answer cell holds one non-space character.
-            string answer = StringUtil.ClearWhiteSpace(question.answer);
+            string answer = StringExtensions.ClearWhiteSpace(question.answer);
             for (int i = 0; i < answer.Length; i++)
             {
                 dataItems.Add(new CharAnswerInfo()
@@ -372,7 +372,7 @@ namespace WELVARIO.Fortune
         {
             currentScoreTeam.text = spin.items[index].text;
             WheelSlice result = container.slices[index];
-            // A spin costs one turn. MORE_TURN gives it back and LOSE_TURN takes one more, so a
+            // A spin costs one turn. MORE_TURN gives it back and LOST_TURN takes one more, so a
             // negative count passes the turn on.
             countTurn--;
             if (result.type == WheelType.SCORE)
@@ -408,7 +408,7 @@ namespace WELVARIO.Fortune
                 Singleton<AudioManager>.Instance.PlayEffectSound(_winSound);
 
             }
-            else if (result.type == WheelType.LOSE_TURN)
+            else if (result.type == WheelType.LOST_TURN)
             {
                 countTurn--;
                 Singleton<AudioManager>.Instance.PlayEffectSound(_loseSound);

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using WELVARIO.QuizKS;
-using AssetUtil;
+using static AssetUtil;
 using DG.Tweening;
 using EasyLayoutNS;
 using TMPro;

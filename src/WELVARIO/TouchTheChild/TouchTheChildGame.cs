@@ -151,7 +151,7 @@ namespace WELVARIO.TouchTheChild
 
             // Shuffling before trimming means a random three of the wrong answers are shown when
             // more than three are given.
-            allAnswers.Shuffle<string>();
+            allAnswers.ShuffleInPlace();
 
             while (allAnswers.Count > 3)
             {
@@ -492,7 +492,7 @@ namespace WELVARIO.TouchTheChild
 
         public void LoadGameAssets()
         {
-            Debug.Log("Start load TOUCH_THE_SHAPE game assets...");
+            Debug.Log("Start load TOUCH_THE_CHILD game assets...");
             LoadAssetsAsync();
         }
         #endregion
