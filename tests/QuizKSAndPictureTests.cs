@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using WELVARIO.FindPicture;
 using WELVARIO.QuizKS;
 using Xunit;
-using QuestionContainerJson = WELVARIO.QuizKS.QuestionContainerJson;
 
 public class QuizKSAndPictureTests
 {
@@ -63,21 +62,5 @@ public class QuizKSAndPictureTests
         Answer(2, true);
         Assert.Equal("----", Covers());
         Assert.True(game.endGame.activeSelf);
-    }
-
-    [Fact]
-    public void TheContainerShufflesQuestionsAndAnswersAndMarksTheAnswerEqualToR()
-    {
-        var json = new QuestionContainerJson
-        {
-            data = Enumerable.Range(0, 20).Select(i => new QuestionJson { q = "" + i, a = new[] { "a", "b", "c", "d" }, r = i == 0 ? "x" : "c" }).ToList()
-        };
-        var container = ScriptableObject.CreateInstance<QuizKSContainer>();
-        container.SetData(json);
-        var questions = container.Questions;
-        Assert.NotEqual(json.data.Select(x => x.q), questions.Select(x => x.question));
-        Assert.Equal(json.data.Select(x => x.q).OrderBy(x => x), questions.Select(x => x.question).OrderBy(x => x));
-        Assert.Contains(questions, x => x.answer[0].answer != "a");
-        Assert.All(questions, x => Assert.Equal(x.question == "0" ? "" : "c", string.Concat(x.answer.Where(a => a.isCorrect).Select(a => a.answer))));
     }
 }

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
+using WELVARIO.QuizMN;
 
 namespace WELVARIO.QuizKS
 {
@@ -22,7 +23,7 @@ namespace WELVARIO.QuizKS
         private List<AsyncOperationHandle<AudioClip>> _handleAudioClips = new List<AsyncOperationHandle<AudioClip>>();
         private List<AsyncOperationHandle<Sprite>> _handleSprites = new List<AsyncOperationHandle<Sprite>>();
 
-        public QuizKSContainer container;
+        public QuizMNContainer container;
         public BoxAnswer boxAnswer;
         public TextMeshProUGUI wrongLabel;
         public TextMeshProUGUI rightLabel;
