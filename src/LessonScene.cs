@@ -42,7 +42,15 @@ public class LessonScene : Singleton<LessonScene>
         Singleton<AudioManager>.Instance.StopBackgroundSound();
         photoSlidePanel.LoadGameAssets();
         photoSlideVideoPanel.LoadGameAssets(Camera.main);
-        introPanel.gameObject.SetActive(true);
+        // A lesson that lists its intro plays it in its place.
+        if (Parts.Any(x => x.type == nameof(LessonPartType.INTRO)))
+        {
+            NextPart();
+        }
+        else
+        {
+            introPanel.gameObject.SetActive(true);
+        }
     }
 
     /// <summary>
@@ -126,6 +134,7 @@ public class LessonScene : Singleton<LessonScene>
             StopCoroutine(_gameRoutine);
             _gameRoutine = null;
         }
+        EnableTouched(true);
         quizPanel.DestroyGame();
         quizPanel.gameObject.SetActive(false);
         introPanel.gameObject.SetActive(false);
@@ -227,6 +236,11 @@ public class LessonScene : Singleton<LessonScene>
     private IEnumerator ShowContent(float seconds)
     {
         yield return new WaitForSeconds(seconds);
+        // A game starts, and its folder's audio plays, once the game has loaded.
+        while (_gameRoutine != null)
+        {
+            yield return null;
+        }
         partTitlePanel.SetActive(false);
         partTitleVideoPanel.SetActive(false);
         PlayPartAudio();
@@ -260,10 +274,6 @@ public class LessonScene : Singleton<LessonScene>
                 break;
             default:
                 quizPanel.gameObject.SetActive(true);
-                while (_gameRoutine != null)
-                {
-                    yield return null;
-                }
                 string game = GetCurrentPart().type;
                 quizPanel.OnStartGame(game);
                 // The game's own Start runs first.

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -119,14 +120,17 @@ public class QuizPanel : MonoBehaviour
 
         _gameObject = Instantiate(handle.Result, gameObject.transform);
 
-        LoadGameAssets(index);
+        // The game starts once its own assets have loaded.
+        Task loading = LoadGameAssets(index);
+        while (!loading.IsCompleted)
+            yield return null;
     }
 
     /// <summary>
     /// Only some slots have a game that loads extra assets here. Slots 5 and 6 have no case and
-    /// fall through with nothing done.
+    /// fall through with nothing to wait for.
     /// </summary>
-    private void LoadGameAssets(int index)
+    private Task LoadGameAssets(int index)
     {
         switch (index)
         {
@@ -134,73 +138,74 @@ public class QuizPanel : MonoBehaviour
                 {
                     var game = _gameObject.GetComponent<TouchAndVote>();
                     if (game)
-                        game.LoadAssetsAsync();
+                        return game.LoadAssetsAsync();
                 }
                 break;
             case 1:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.TouchTheCar.TouchTheCarGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 2:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.TouchTheChild.TouchTheChildGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 3:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.TouchTheShape.TouchTheShapeGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 4:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.Fortune.FortuneWheelGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 7:
                 {
                     var game = _gameObject.GetComponent<TNDSGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 8:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.TNKS.TNKSGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 9:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.QuizKS.QuizKSGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 10:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.QuizMN.QuizMNGame>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
             case 11:
                 {
                     var game = _gameObject.GetComponent<WELVARIO.QuizMusic.QuizMusic>();
                     if (game)
-                        game.LoadGameAssets();
+                        return game.LoadGameAssets();
                 }
                 break;
         }
+        return Task.CompletedTask;
     }
 
     private void OnDestroy()

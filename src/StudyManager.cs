@@ -100,6 +100,8 @@ public class StudyManager : Singleton<StudyManager>
         yield return downloader;
         if(downloader.Result.Error)
         {
+            // The error body is not a lesson: the retry downloads again.
+            FileUtil.DeleteFile(zipPath);
             dialog.SetFailed();
             yield break;
         }

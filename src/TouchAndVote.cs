@@ -82,7 +82,7 @@ public class TouchAndVote : MonoBehaviour
         onComplete?.Invoke(handler, handler.Status == AsyncOperationStatus.Succeeded ? handler.Result : null);
     }
 
-    public async void LoadAssetsAsync()
+    public async Task LoadAssetsAsync()
     {
         foreach (var item in backgroundRefs)
         {

@@ -102,10 +102,10 @@ public sealed class Host
         return this;
     }
 
-    /// <summary>Opens the first lesson of the list in its dialog.</summary>
-    public static UILessonDialog OpenDialog(Host host)
+    /// <summary>Opens a lesson of the list, the first by default, in its dialog.</summary>
+    public static UILessonDialog OpenDialog(Host host, int row = 0)
     {
-        Active<LessonPanel>().transform.Find("contentParent").GetChild(0).Find("LessonButton")
+        Active<LessonPanel>().transform.Find("contentParent").GetChild(row).Find("LessonButton")
             .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         host.Run(0.1);
         return Active<UILessonDialog>();

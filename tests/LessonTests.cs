@@ -11,6 +11,15 @@ public class LessonTests
     public void LessonDownloadsAndOpensFromItsDialog()
     {
         var host = Host.Home();
+        // Lesson 2 has no folder on the server: its error leaves no zip, so the retry asks again.
+        var failed = Host.OpenDialog(host, 1);
+        failed.OnClick();
+        Assert.True(host.RunUntil(() => failed.buttonText.text == "THỬ LẠI"));
+        Assert.False(System.IO.File.Exists(failed.ZipPath));
+        failed.OnClick();
+        Assert.True(host.RunUntil(() => failed.buttonText.text == "THỬ LẠI"));
+        failed.Dismiss();
+
         var dialog = Host.OpenDialog(host);
         Assert.Equal(("Bài 1", "TẢI VỀ"), (dialog.lessonOrder.text, dialog.buttonText.text));
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");

@@ -55,10 +55,10 @@ public class QuizKSAndPictureTests
             host.Run(5.2);
         }
         Answer(0, false);
-        Assert.Equal("xxxx", Covers());
+        Assert.Equal("xxx-", Covers());
         Answer(0, true);
         Answer(1, true);
-        Assert.Equal("--xx", Covers());
+        Assert.Equal("--x-", Covers());
         Answer(2, true);
         Assert.Equal("----", Covers());
         Assert.True(game.endGame.activeSelf);

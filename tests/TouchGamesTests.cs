@@ -94,6 +94,15 @@ public class TouchGamesTests
     }
 
     [Fact]
+    public void AGameWithNoTitleCardStartsOnceItsAssetsHaveLoaded()
+    {
+        var host = Host.StartLesson();
+        StudyManager.Instance.LessonPlay.parts.ForEach(p => p.title = "");
+        var game = Play<TouchTheCarGame>(host, "TouchTheCar");
+        Assert.All(game.CarColorImages, image => Assert.NotNull(image.sprite));
+    }
+
+    [Fact]
     public void ATouchedKidIsRuledOutThenTheTeacherNamesTheAnswer()
     {
         var host = Host.StartLesson();

@@ -66,6 +66,8 @@ namespace WELVARIO.FindPicture
             boxAnswer.items.ForEach(x => x.gameObject.SetActive(false));
             questionLabel.text = "Chọn 1 mảnh ghép để trả lời";
             boxSlice.SetData(_slices, ChooseSlice);
+            // Tiles beyond the questions have nothing to ask and start open.
+            boxSlice.items.Skip(_slices.Count).ToList().ForEach(x => x.Open());
             boxSlice.EnableAll();
         }
 

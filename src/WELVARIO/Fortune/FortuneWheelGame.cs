@@ -575,7 +575,7 @@ namespace WELVARIO.Fortune
             onComplete?.Invoke(handler, handler.Status == AsyncOperationStatus.Succeeded ? handler.Result : default);
         }
 
-        private async void LoadAssetsAsync()
+        private async Task LoadAssetsAsync()
         {
             await LoadAssetAsync<AudioClip>(winSoundRef, (handle, clip) =>
             {
@@ -603,10 +603,10 @@ namespace WELVARIO.Fortune
             });
         }
 
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
             Debug.Log("Start load FORTUNE_WHEEL game assets...");
-            LoadAssetsAsync();
+            return LoadAssetsAsync();
         }
         
     }

@@ -90,31 +90,45 @@ namespace WELVARIO.QuizKS
         }
 
         /// <summary>
-        /// The handle is kept for release even when the load fails, which gives null.
+        /// A failed load still calls onComplete, with the handle for release and a null asset.
         /// </summary>
-        private async Task<T> LoadAssetAsync<T>(AssetReferenceT<T> assetRef, List<AsyncOperationHandle<T>> handles) where T : UnityEngine.Object
+        private async Task LoadAssetAsync<T>(AssetReferenceT<T> assetRef, Action<AsyncOperationHandle<T>, T> onComplete) where T : UnityEngine.Object
         {
-            if (assetRef == null || !assetRef.RuntimeKeyIsValid()) return null;
-            var handle = assetRef.LoadAssetAsync<T>();
-            handles.Add(handle);
-            await handle.Task;
-            return handle.Status == AsyncOperationStatus.Succeeded ? handle.Result : null;
+            if (assetRef == null || !assetRef.RuntimeKeyIsValid()) return;
+            var handler = assetRef.LoadAssetAsync<T>();
+            await handler.Task;
+            onComplete?.Invoke(handler, handler.Status == AsyncOperationStatus.Succeeded ? handler.Result : null);
         }
 
         /// <summary>
         /// Runs on the inactive instance, so it awaits the loads instead of starting a coroutine.
         /// </summary>
-        public async void LoadGameAssets()
+        public async Task LoadGameAssets()
         {
             Debug.Log("Start load QuizKS game assets...");
-            _clickSound = await LoadAssetAsync(clickSoundRef, _handleAudioClips);
+            await LoadAssetAsync(clickSoundRef, (handle, clip) =>
+            {
+                _handleAudioClips.Add(handle);
+                if (clip != null && clip)
+                    _clickSound = clip;
+            });
             foreach (var wrongRef in wrongSoundRefs)
             {
-                _wrongSounds.Add(await LoadAssetAsync(wrongRef, _handleAudioClips));
+                await LoadAssetAsync(wrongRef, (handle, clip) =>
+                {
+                    _handleAudioClips.Add(handle);
+                    if (clip != null && clip)
+                        _wrongSounds.Add(clip);
+                });
             }
             foreach (var bgRef in backgroundRefs)
             {
-                _background.Add(await LoadAssetAsync(bgRef, _handleSprites));
+                await LoadAssetAsync(bgRef, (handle, sprite) =>
+                {
+                    _handleSprites.Add(handle);
+                    if (sprite != null && sprite)
+                        _background.Add(sprite);
+                });
             }
         }
 

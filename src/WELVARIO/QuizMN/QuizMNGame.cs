@@ -219,10 +219,9 @@ namespace WELVARIO.QuizMN
         }
 
         /// <summary>
-        /// Loads the assets one after another, not in parallel. async void means the caller cannot
-        /// await it, and an exception thrown here is not returned to the caller.
+        /// Loads the assets one after another, not in parallel.
         /// </summary>
-        public async void LoadAssetsAsync()
+        public async Task LoadAssetsAsync()
         {
             await LoadAssetAsync(typerSoundRef, (handle, clip) =>
             {
@@ -537,10 +536,10 @@ namespace WELVARIO.QuizMN
             _loadedData = JsonUtility.FromJson<QuestionContainerJson>(_txtLoad);
         }
 
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
             Debug.Log("Start load QuizMN game assets...");
-            LoadAssetsAsync();
+            return LoadAssetsAsync();
         }
 
         [ContextMenu("StartGame")]

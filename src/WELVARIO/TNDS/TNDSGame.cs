@@ -154,11 +154,9 @@ namespace WELVARIO.TNDS
         }
 
         /// <summary>
-        /// The loads run one after another in a fixed order. Because the method is async void,
-        /// callers cannot await it. The lists may still be empty when OnEnable or the sound calls
-        /// run.
+        /// The loads run one after another in a fixed order.
         /// </summary>
-        public async void LoadAssetsAsync()
+        public async Task LoadAssetsAsync()
         {
             await LoadAssetAsync(typerSoundRef, (handle, clip) =>
             {
@@ -234,10 +232,10 @@ namespace WELVARIO.TNDS
             }
         }
 
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
             Debug.Log("Start load TNDS game assets...");
-            LoadAssetsAsync();
+            return LoadAssetsAsync();
         }
 
         void LoadQuestionData()

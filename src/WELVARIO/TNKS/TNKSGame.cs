@@ -159,10 +159,10 @@ namespace WELVARIO.TNKS
             canvas.pixelPerfect = perfect;
         }
 
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
             Debug.Log("Start load TNDS game assets...");
-            LoadAssetsAsync();
+            return LoadAssetsAsync();
         }
 
         private void NextPart()
@@ -185,11 +185,7 @@ namespace WELVARIO.TNKS
             onComplete?.Invoke(handler, handler.Status == AsyncOperationStatus.Succeeded ? handler.Result : default);
         }
 
-        /// <summary>
-        /// async void: callers cannot await completion, so sound lists and the click and typer
-        /// clips may still be empty while the game runs.
-        /// </summary>
-        private async void LoadAssetsAsync()
+        private async Task LoadAssetsAsync()
         {
             //load audios
             foreach (var cRef in infoSoundRefs)

@@ -545,7 +545,7 @@ namespace WELVARIO.TouchTheCar
             onComplete?.Invoke(handler, handler.Status == AsyncOperationStatus.Succeeded ? handler.Result : null);
         }
         
-        private async void LoadAssetsAsync()
+        private async Task LoadAssetsAsync()
         {
             await LoadAssetAsync(clipCorrectRef, (handle,clip) =>
             {
@@ -626,11 +626,11 @@ namespace WELVARIO.TouchTheCar
                 });
             }
         }
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
             Debug.Log("Start load TOUCH_THE_CAR game assets...");
             
-            LoadAssetsAsync();
+            return LoadAssetsAsync();
         }
     }
 }

@@ -433,7 +433,7 @@ namespace WELVARIO.TouchTheChild
             onComplete?.Invoke(handler, handler.Status == AsyncOperationStatus.Succeeded ? handler.Result : default);
         }
 
-        private async void LoadAssetsAsync()
+        private async Task LoadAssetsAsync()
         {
             // Loads run one after another, and each clip field stays null until its own load
             // finishes.
@@ -490,10 +490,10 @@ namespace WELVARIO.TouchTheChild
             }
         }
 
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
-            Debug.Log("Start load TOUCH_THE_CHILD game assets...");
-            LoadAssetsAsync();
+            Debug.Log("Start load TOUCH_THE_SHAPE game assets...");
+            return LoadAssetsAsync();
         }
         #endregion
     }

@@ -469,10 +469,9 @@ namespace WELVARIO.TouchTheShape
         }
 
         /// <summary>
-        /// Loads run one after another. async void means callers cannot await it, so sounds or
-        /// faces may still be missing when a question first shows.
+        /// Loads run one after another.
         /// </summary>
-        private async void LoadAssetsAsync()
+        private async Task LoadAssetsAsync()
         {
             await LoadAssetAsync(clipQuestionShowRef, (handle, clip) =>
             {
@@ -539,10 +538,10 @@ namespace WELVARIO.TouchTheShape
             }
         }
 
-        public void LoadGameAssets()
+        public Task LoadGameAssets()
         {
             Debug.Log("Start load TOUCH_THE_SHAPE game assets...");
-            LoadAssetsAsync();
+            return LoadAssetsAsync();
         }
     }
 }
