@@ -59,8 +59,9 @@ public static partial class Scenes
         prefab.SetActive(false);
         var game = prefab.AddComponent<TNKSGame>();
         game.boxAnswer = Fill(Child(prefab, "boxAnswer").AddComponent<WELVARIO.TNKS.BoxAnswer>(), ("items", 4));
+        foreach (var item in game.boxAnswer.items) QuizTap(item.gameObject, item, nameof(WELVARIO.TNKS.AnswerItem.ExcuteFirst));
         game.btnSkipColor = Child(prefab, "btnSkip").AddComponent<Image>();
-        game.btnSkipColor.gameObject.AddComponent<Button>();
+        game.btnSkipColor.gameObject.AddComponent<Button>().onClick.AddPersistentListener(game, nameof(TNKSGame.OnSkipClicked));
         game.buttonSkipLabel = Child(game.btnSkipColor.gameObject, "buttonSkipLabel").AddComponent<TextMeshProUGUI>();
         game.boxFinal = Child(prefab, "boxFinal");
         game.contentFinalLabel = Child(game.boxFinal, "contentFinalLabel").AddComponent<TextMeshProUGUI>();

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 public static partial class Scenes
 {
-    /// <summary>A question, four answers A-D that are tapped, the right and wrong counters, and the skip button.</summary>
+    /// <summary>A question, four answers A-D that are tapped, the right and wrong counters, the skip button and the end panel.</summary>
     static GameObject TNDSPrefab()
     {
         var prefab = Engine.NewPrefab("TNDS");
@@ -23,7 +23,7 @@ public static partial class Scenes
             QuizTap(item.gameObject, item, nameof(WELVARIO.TNDS.AnswerItem.ExecuteFirst));
         }
         game.skipButton = QuizSkip(prefab, game, nameof(TNDSGame.AutoChooseRightAnswer));
-        Fill(game);
+        NextButton(Fill(game).endGame, game, nameof(TNDSGame.NextPart));
         prefab.SetActive(false);
         return prefab;
     }

@@ -12,13 +12,15 @@ using WELVARIO.TouchToVote;
 
 public static partial class Scenes
 {
-    /// <summary>The class vote: the question, answer rows made from the row prefab, the coloured borders, the 3-2-1 countdown.</summary>
+    /// <summary>The class vote: the question, answer rows made from the row prefab (each a button that picks it),
+    /// the coloured borders, the 3-2-1 countdown.</summary>
     static GameObject TouchAndVotePrefab()
     {
         var prefab = Engine.NewPrefab("TouchAndVote");
         var game = prefab.AddComponent<TouchAndVote>();
         game.AnswerItem = Engine.NewPrefab("AnswerItem");
-        Fill(game.AnswerItem.AddComponent<TouchAndVoteAnswer>(), ("audioClips", 1));
+        var row = Fill(game.AnswerItem.AddComponent<TouchAndVoteAnswer>(), ("audioClips", 1));
+        QuizTap(game.AnswerItem, row, nameof(TouchAndVoteAnswer.ChangeSelection));
         BlankAssets<Sprite>(game, 2);
         Fill(game, ("audioClips", 2));
         foreach (var border in new[] { game.imageQuestion, game.imageAnswers, game.imageButtonBorder, game.imageButton })

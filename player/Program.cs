@@ -3,7 +3,7 @@
 //   call Type.Method [args] | call Type.field.Method [args]   what a button wired to it does
 //   type Type.field text                                     types into an input field
 //   set Type.field.member value                              moves a slider, ticks a toggle…
-//   key KeyCode | wait seconds | show | quit
+//   key KeyCode | key KeyCode+KeyCode (held together) | wait seconds | show | quit
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -70,7 +70,7 @@ public static class Program
                 case "call": Call(parts[1], line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(2).ToArray()); break;
                 case "type": TypeText(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                 case "set": Set(parts[1], parts[2]); break;
-                case "key": Input.PressKey(Enum.Parse<KeyCode>(parts[1])); break;
+                case "key": foreach (var key in parts[1].Split('+').Select(k => Enum.Parse<KeyCode>(k)).ToList()) Input.PressKey(key); break;
                 case "wait": return double.Parse(parts[1], CultureInfo.InvariantCulture);
                 case "show": Console.Write(Show()); break;
                 case "quit": return -1;
@@ -110,12 +110,13 @@ public static class Program
     static object Own(object target, string name) =>
         Member(target.GetType(), name)?.GetValue(target) ?? target.GetType().GetProperty(name)?.GetValue(target);
 
+    /// <summary>A field that a scene can wire: public or [SerializeField], as Scenes.FillObject takes them.</summary>
     static FieldInfo Member(System.Type type, string name)
     {
         for (var t = type; t != null; t = t.BaseType)
         {
             var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return f;
+            if (f != null && (f.IsPublic || f.IsDefined(typeof(SerializeField)))) return f;
         }
         return null;
     }

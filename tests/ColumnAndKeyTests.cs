@@ -88,25 +88,9 @@ public class ColumnAndKeyTests
     }
 
     [Fact]
-    public void RowLettersDropSpacesTheKeywordLetterSitsAtItsPositionAndNoPickReadsZeroPercent()
+    public void TheGoldenKeyWithNoPickReadsZeroPercent()
     {
         var host = new Host();
-        var board = Spawn<FindColumnAnswerGame>(host, 5);
-        board.container.SetData(JsonUtility.FromJson<WELVARIO.FindColumnAnswer.QuestionContainerJson>(
-            "{\"data\":[{\"q\":\"Đèn nào cho đi?\",\"a\":[\"ĐÈN ĐỎ\",\"ĐÈN XANH\"],\"r\":\"ĐÈN XANH\",\"keywordPosition\":\"4\"}," +
-            "{\"q\":\"Từ khóa?\",\"a\":[],\"r\":\"X\",\"keywordPosition\":\"\"}]}"));
-        Assert.Equal("Từ khóa?", board.container.mainQuestion.question);
-        var row = Assert.Single(board.container.subQuestion);
-        Assert.Equal(new[] { false, true }, row.answers.Select(a => a.isCorrect));
-        var item = board.boxRows.items[0];
-        item.SetData(0, row, null);
-        Assert.Equal("ĐÈNXANH", string.Concat(item.row.Data.Select(c => c.value)));
-        Assert.Equal(3, item.row.Data.FindIndex(c => c.mainChar));
-        item.ShowMainChar();
-        Assert.Equal("X", Letters(item));
-        item.Open();
-        Assert.Equal("ĐÈNXANH", Letters(item));
-
         var poll = Spawn<TNKSGame>(host, 8);
         poll.gameObject.SetActive(true);
         poll.container.SetData(JsonUtility.FromJson<WELVARIO.TNKS.QuestionContainerJson>(

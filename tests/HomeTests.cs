@@ -130,6 +130,17 @@ public class HomeTests
     }
 
     [Fact]
+    public void ExitAsksThenQuits()
+    {
+        var host = Host.Home();
+        Host.Active<HomeScene>().showConfirm();
+        host.Run(0.1);
+        Assert.Equal("Bạn có muốn thoát không?", Host.Active<UIConfirmDialog>().message.text);
+        Host.Active<UIConfirmDialog>().OnYesClick();
+        Assert.True(Engine.QuitRequested);
+    }
+
+    [Fact]
     public void DeleteAccountShowsWhomToContact()
     {
         var host = Host.Home();

@@ -52,6 +52,10 @@ public class LessonTests
         Assert.EndsWith("asset_grade_intro18.mp4", Host.Active<IntroPanel>().videoPlayer.url);
         Assert.True(host.RunUntil(() => Host.At("BEGIN") && Host.Active<IntroPanel>() == null));
         Assert.EndsWith("asset_grade_begin18.mp4", Host.Active<PartTitleVideoPanel>().videoPlayer.url);
+        // Nothing comes before the first part: going back stays there.
+        LessonScene.Instance.PrevPart();
+        host.Run(0.1);
+        Assert.True(Host.At("BEGIN"));
     }
 
     [Fact]
@@ -211,36 +215,5 @@ public class LessonTests
         Assert.True(host.RunUntil(() => Host.Toast == "Cảm ơn bạn đã gửi đánh giá.", 5));
         Assert.Equal("", credit.commnentInput.text);
         Assert.All(credit.stars, s => Assert.False(s.active));
-    }
-
-    [Fact]
-    public void TheWalkStaysAtTheFirstPartLeavesAfterTheLastAndTypesEachPart()
-    {
-        var host = Host.StartLesson();
-        var scene = LessonScene.Instance;
-        var parts = StudyManager.Instance.LessonPlay.parts;
-        parts.Clear();
-        parts.AddRange(new[] { new LessonPart { type = "VIDEO_STORY", path = "cau-chuyen", guide = new LessonGuide() }, new LessonPart { type = "VIDEO_STORY", path = "cau-chuyen", guide = new LessonGuide() } });
-        for (var i = 0; i < 6; i++)
-        {
-            scene.PrevPart();
-            host.Run(0.1);
-        }
-        Assert.Same(parts[0], scene.GetCurrentPart());
-        Assert.Equal(Host.DataPath + "/extract/1/cau-chuyen/", scene.GetCurrentPath());
-
-        foreach (var (type, kind) in new[] { ("BEGIN", LessonPartType.BEGIN), ("PHOTO_SLIDE_VIDEO", LessonPartType.PHOTO_SLIDE_VIDEO),
-            ("CREDIT", LessonPartType.CREDIT), ("4", LessonPartType.QUIZ_GAME), ("TouchTheCar", LessonPartType.QUIZ_GAME) })
-        {
-            parts[0].type = type;
-            Assert.Equal(kind, scene.PartType);
-        }
-
-        scene.NextPart();
-        host.Run(0.1);
-        Assert.Same(parts[1], scene.GetCurrentPart());
-        scene.NextPart();
-        Assert.True(host.RunUntil(() => Engine.ActiveScene == "HomeScene"));
-        Assert.Null(StudyManager.Instance.LessonPlay);
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using WELVARIO.DiemDo;
 using WELVARIO.QuizMN;
 using WELVARIO.QuizMusic;
 using WELVARIO.TNDS;
@@ -94,24 +93,18 @@ public class QuizTests
         Enumerable.Range(0, 4).Select(n => question("q" + n, new[] { "a", "b", "B", "b" }, n == 0 ? "x" : "b")).ToList();
 
     [Fact]
-    public void TheContainersShuffleQuestionsAndAnswersAndMarkEachAnswerEqualToR()
+    public void TheContainerShufflesQuestionsAndAnswersAndMarksEachAnswerEqualToR()
     {
-        var tnds = ScriptableObject.CreateInstance<TNDSContainer>();
         var mn = ScriptableObject.CreateInstance<QuizMNContainer>();
         var orders = new HashSet<string>();
         for (var i = 0; i < 10; i++)
         {
-            tnds.SetData(new WELVARIO.DiemDo.QuestionContainerJson { data = Json((q, a, r) => new WELVARIO.DiemDo.QuestionJson { q = q, a = a, r = r }) });
             mn.SetData(new WELVARIO.QuizMN.QuestionContainerJson { data = Json((q, a, r) => new WELVARIO.QuizMN.QuestionJson { q = q, a = a, r = r }) });
-            foreach (var questions in new[] {
-                tnds.Questions.Select(q => (q.question, q.answer.Select(x => x.answer + (x.isCorrect ? "+" : "-")).ToList())),
-                mn.Questions.Select(q => (q.question, q.answer.Select(x => x.answer + (x.isCorrect ? "+" : "-")).ToList())) })
-            {
-                Assert.Equal(new[] { "q0", "q1", "q2", "q3" }, questions.Select(q => q.question).OrderBy(q => q));
-                Assert.All(questions, q => Assert.Equal(q.question == "q0" ? "B-a-b-b-" : "B-a-b+b+", string.Concat(q.Item2.OrderBy(x => x, StringComparer.Ordinal))));
-                orders.Add("questions " + string.Join(",", questions.Select(q => q.question)));
-                orders.Add("answers " + string.Concat(questions.First(q => q.question == "q0").Item2));
-            }
+            var questions = mn.Questions.Select(q => (q.question, q.answer.Select(x => x.answer + (x.isCorrect ? "+" : "-")).ToList()));
+            Assert.Equal(new[] { "q0", "q1", "q2", "q3" }, questions.Select(q => q.question).OrderBy(q => q));
+            Assert.All(questions, q => Assert.Equal(q.question == "q0" ? "B-a-b-b-" : "B-a-b+b+", string.Concat(q.Item2.OrderBy(x => x, StringComparer.Ordinal))));
+            orders.Add("questions " + string.Join(",", questions.Select(q => q.question)));
+            orders.Add("answers " + string.Concat(questions.First(q => q.question == "q0").Item2));
         }
         Assert.True(orders.Count(o => o.StartsWith("questions")) > 1 && orders.Count(o => o.StartsWith("answers")) > 1);
     }

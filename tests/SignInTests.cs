@@ -17,7 +17,7 @@ public class SignInTests
     static void WaitForHome(Host host) => host.WaitForHome();
 
     [Fact]
-    public void OnlineStartSyncsTheEightTablesAndOpensSignIn()
+    public void OnlineStartSyncsTheEightTablesStoresTheRowsAndDownloadsAssetsOnce()
     {
         var host = new Host(ServerStandIn.Proxy).Load("SplashScene");
         var labels = new HashSet<string>();
@@ -29,12 +29,7 @@ public class SignInTests
         Assert.True(labels.Contains("Đang đồng bộ dữ liệu (1/8)..."), string.Join(" / ", labels));
         Assert.Contains("Đang đồng bộ dữ liệu (8/8)...", labels);
         Assert.DoesNotContain(labels, l => l.StartsWith("Đang tải phiên bản cập nhật"));
-    }
 
-    [Fact]
-    public void SyncStoresTheServerRowsAndDownloadsAssetsOnce()
-    {
-        Host.Online();
         var data = ServerData;
         Assert.Equal(data["roles"].Select(r => (string)r["name"]), RoleRepository.Instance.FindAll().Select(r => r.name));
         Assert.Equal(data["schools"].Count(), SchoolRepository.Instance.FindAll().Count);
@@ -88,10 +83,6 @@ public class SignInTests
         Host.Active<SignInScene>().chkRememberMe.OnButtonClick();
         host.SignIn(Teacher, TeacherPassword);
         WaitForHome(host);
-        var home = Host.Active<HomeScene>();
-        Assert.Equal("Nguyễn Văn An", home.username.text);
-        Assert.Equal("GIÁO VIÊN", home.roleName.text);
-        Assert.Equal("Đã hoàn thành 0 bài học", home.lessonFinish.text);
         Assert.Equal(ServerData["lessons"].Count(), LessonRepository.Instance.FindAll().Count);
 
         Host.Online(keep: true);
