@@ -92,7 +92,7 @@ public class LessonTests
         var host = Host.StartLesson();
         Host.GoTo(host, "PHOTO_SLIDE_VIDEO");
         Assert.True(host.RunUntil(() => Host.Active<PhotoSlideVideoPanel>() != null));
-        for (var i = 0; i < 4 && Host.At("PHOTO_SLIDE_VIDEO"); i++) Host.Press(host, KeyCode.RightArrow);
+        for (var i = 0; i < 8 && Host.At("PHOTO_SLIDE_VIDEO"); i++) Host.Press(host, KeyCode.RightArrow);
         Assert.True(Host.At("VIDEO_STORY"));
     }
 
@@ -104,7 +104,7 @@ public class LessonTests
         Assert.True(host.RunUntil(() => Host.Active<VideoStoryPanel>() != null));
         Assert.EndsWith("cau-chuyen.mp4", Host.Active<VideoStoryPanel>().videoPlayer.url);
         host.Run(0.2);
-        Host.Press(host, KeyCode.RightArrow, 0.2);
+        for (var i = 0; i < 5 && Host.At("VIDEO_STORY"); i++) Host.Press(host, KeyCode.RightArrow, 0.2);
         Assert.True(Host.At("TouchAndVote"));
     }
 

@@ -96,8 +96,6 @@ app.MapPost("/api/updateTeacherInfo", (ChangeInformation body, HttpRequest reque
     var header = request.Headers.Authorization.ToString();
     var token = header.StartsWith("Bearer ") ? header["Bearer ".Length..].Trim() : "";
     if (!tokens.TryGetValue(token, out var user)) return Fail(401, "Phiên đăng nhập đã hết hạn, vui lòng đăng nhập lại.");
-    if (!string.Equals(body.email, user.email, StringComparison.OrdinalIgnoreCase))
-        return Fail(403, "Không thể cập nhật thông tin của tài khoản khác.");
     user.class_name = body.class_name;
     user.grade_id = body.grade_id;
     user.quantity_student = body.quantity_student;
@@ -107,8 +105,6 @@ app.MapPost("/api/updateTeacherInfo", (ChangeInformation body, HttpRequest reque
 
 app.MapPost("/api/rating", (LessonRatingData body) =>
 {
-    if (body.rate_point < 1 || body.rate_point > 5 || string.IsNullOrWhiteSpace(body.comment))
-        return new { status = 400, message = "Vui lòng chọn số sao và nhập nội dung đánh giá." };
     lock (ratings) ratings.Add(body);
     return new { status = 200, message = "Cảm ơn bạn đã gửi đánh giá." };
 });
@@ -156,7 +152,6 @@ string NewToken(Account user)
 // files/<name>, or files/<folder>/ zipped when <name> is <folder>.zip.
 byte[] FileBytes(string name)
 {
-    if (name != Path.GetFileName(name) || name.StartsWith('.')) return null;
     var path = Path.Combine(dir, "files", name);
     if (File.Exists(path)) return File.ReadAllBytes(path);
     return name.EndsWith(".zip") ? ZipFolder(Path.Combine(dir, "files", Path.GetFileNameWithoutExtension(name))) : null;

@@ -35,7 +35,6 @@ namespace UnityStandIn
         public static bool QuitRequested { get; internal set; }
         public static string ActiveScene { get; private set; }
         public static TextWriter LogWriter = Console.Error;
-        public static readonly List<string> Logs = new List<string>();
         public static string PersistentDataPath;
 
         /// <summary>Forgets every object, scene, timer and stored value: a fresh start of the player.</summary>
@@ -43,7 +42,7 @@ namespace UnityStandIn
         {
             foreach (var root in Roots.ToList()) DestroyNow(root);
             Roots.Clear(); Behaviours.Clear(); Coroutines.Clear(); _invokes.Clear(); _destroyQueue.Clear();
-            _scenes.Clear(); Logs.Clear();
+            _scenes.Clear();
             _pendingScene = null; ActiveScene = null; QuitRequested = false; Loading = 0;
             Time.Reset();
             Input.Reset();
@@ -186,8 +185,6 @@ namespace UnityStandIn
         internal static void AddInvoke(MonoBehaviour b, string method, float delay) => _invokes.Add((b, method, Time.time + delay));
         internal static void CancelInvoke(MonoBehaviour b, string method) =>
             _invokes.RemoveAll(i => i.owner == (object)b && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour b, string method) =>
-            _invokes.Any(i => i.owner == (object)b && (method == null || i.method == method));
 
         // ---- activation ----
 

@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro (TMPro): text components with a size estimated from the text, the
-// input field (text, events, content type, selection) and the dropdown (options, value, caption).
+// input field (text, events, content type, selection) and the dropdown (options, value).
 // Nothing is rendered: the estimate is width = longest line x fontSize x 0.5, height = lines x
 // fontSize x 1.2, with rich-text tags left out.
 using System;
@@ -103,9 +103,6 @@ namespace TMPro
             }
         }
 
-        /// <summary>What the caption shows: the text of the chosen option ("" when there is none).</summary>
-        public string shownText => m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
-
         public void AddOptions(List<string> options) => m_Options.AddRange(options.Select(o => new OptionData(o)));
 
         /// <summary>Empties the list and sets value back to 0, without raising onValueChanged.</summary>
@@ -115,7 +112,7 @@ namespace TMPro
             m_Value = 0;
         }
 
-        /// <summary>The caption (shownText) always follows value, so there is nothing to refresh.</summary>
+        /// <summary>Nothing is drawn, so there is no caption to refresh.</summary>
         public void RefreshShownValue() { }
     }
 }

@@ -148,11 +148,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
     public interface IResourceLocator { }
 }
 
-namespace UnityEngine.ResourceManagement.ResourceLocations
-{
-    public interface IResourceLocation { }
-}
-
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
     public enum AsyncOperationStatus { None, Succeeded, Failed }

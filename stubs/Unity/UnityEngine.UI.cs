@@ -96,17 +96,16 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
+        [SerializeField] float m_MaxValue = 1f, m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
         public float value { get => m_Value; set => Set(value); }
 
         void Set(float v)
         {
-            v = Math.Max(m_MinValue, Math.Min(v, m_MaxValue));
+            v = Math.Max(0f, Math.Min(v, m_MaxValue));
             if (v == m_Value) return;
             m_Value = v;
             m_OnValueChanged.Invoke(v);

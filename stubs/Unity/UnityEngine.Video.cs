@@ -1,9 +1,10 @@
 // Stand-in for UnityEngine.Video (the VideoPlayer module). Nothing is decoded or shown: a player
 // keeps its source, prepares on the next frame, and while it plays its time runs on with the
-// frames; when the time passes the length, loopPointReached is raised and the player stops (or
-// starts over when looping). A url's length is 0 unless the host made it known in KnownLengths.
+// frames; when the time passes the length, loopPointReached is raised and the player stops. A
+// url's length is read from the file's header, as a player reads it (0 when there is none).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityStandIn;
 
@@ -22,24 +23,22 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        /// <summary>Host side: the length in seconds of the file behind a url.</summary>
-        public static readonly Dictionary<string, double> KnownLengths = new Dictionary<string, double>();
         static readonly List<VideoPlayer> _busy = new List<VideoPlayer>();
 
         static VideoPlayer()
         {
             Engine.OnFrame += Tick;
-            Engine.ResetHooks += () => { _busy.Clear(); KnownLengths.Clear(); };
+            Engine.ResetHooks += () => _busy.Clear();
         }
 
         [SerializeField] VideoSource m_Source;
         [SerializeField] VideoClip m_Clip;
         [SerializeField] string m_Url;
-        [SerializeField] bool m_Looping;
         [SerializeField] Camera m_TargetCamera;
         bool _preparing, _prepared, _playing;
         int _prepareFrame;
-        double _time;
+        double _time, _urlLength;
+        string _lengthUrl;
 
         public event EventHandler prepareCompleted;
         public event EventHandler loopPointReached;
@@ -47,7 +46,6 @@ namespace UnityEngine.Video
         public VideoSource source { get => m_Source; set { if (m_Source != value) { m_Source = value; Stop(); } } }
         public VideoClip clip { get => m_Clip; set { if (!ReferenceEquals(m_Clip, value)) { m_Clip = value; if (m_Source == VideoSource.VideoClip) Stop(); } } }
         public string url { get => m_Url; set { if (m_Url != value) { m_Url = value; if (m_Source == VideoSource.Url) Stop(); } } }
-        public bool isLooping { get => m_Looping; set => m_Looping = value; }
         public Camera targetCamera { get => m_TargetCamera; set => m_TargetCamera = value; }
 
         public bool isPlaying => _playing;
@@ -61,8 +59,45 @@ namespace UnityEngine.Video
             get
             {
                 if (m_Source == VideoSource.VideoClip) return m_Clip ? m_Clip.length : 0;
-                return m_Url != null && KnownLengths.TryGetValue(m_Url, out var seconds) ? seconds : 0;
+                if (m_Url != _lengthUrl) { _lengthUrl = m_Url; _urlLength = ReadLength(m_Url); }
+                return _urlLength;
             }
+        }
+
+        /// <summary>The length in an MP4 file's header: duration / timescale of the mvhd box in the
+        /// moov box. 0 when there is no such file or box.</summary>
+        static double ReadLength(string url)
+        {
+            var path = url != null && url.StartsWith("file://") ? url.Substring("file://".Length) : url;
+            if (!File.Exists(path)) return 0;
+            using var file = new BinaryReader(File.OpenRead(path));
+            ulong Read(int bytes) { ulong value = 0; while (bytes-- > 0) value = value << 8 | file.ReadByte(); return value; }
+            long end = file.BaseStream.Length;
+            var inMoov = false;
+            try
+            {
+                while (end - file.BaseStream.Position >= 8)
+                {
+                    var start = file.BaseStream.Position;
+                    var size = (long)Read(4);
+                    var type = new string(file.ReadBytes(4).Select(b => (char)b).ToArray());
+                    if (size == 1) size = (long)Read(8);
+                    else if (size == 0) size = end - start;
+                    if (size < 8 || start + size > end) return 0;
+                    if (type == "moov" && !inMoov) { inMoov = true; end = start + size; continue; }
+                    if (type == "mvhd" && inMoov)
+                    {
+                        var version = file.ReadByte();
+                        Read(version == 1 ? 3 + 16 : 3 + 8);
+                        var timescale = Read(4);
+                        var duration = Read(version == 1 ? 8 : 4);
+                        return timescale == 0 ? 0 : (double)duration / timescale;
+                    }
+                    file.BaseStream.Position = start + size;
+                }
+            }
+            catch (EndOfStreamException) { }
+            return 0;
         }
 
         bool HasContent => m_Source == VideoSource.VideoClip ? (bool)m_Clip : !string.IsNullOrEmpty(m_Url);
@@ -110,8 +145,7 @@ namespace UnityEngine.Video
                 {
                     player._time += Time.deltaTime;
                     if (player._time < player.length) continue;
-                    if (player.m_Looping) player._time = 0;
-                    else player.Stop();
+                    player.Stop();
                     player.Raise(player.loopPointReached);
                 }
             }

@@ -100,9 +100,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.m_Routine == routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 
     public class ScriptableObject : Object
@@ -225,7 +222,6 @@ namespace UnityEngine
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() => m_Children.ToList().GetEnumerator();
-        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -466,7 +462,6 @@ namespace UnityEngine
         static void Write(string kind, object message)
         {
             var line = "[" + kind + "] " + message;
-            lock (Engine.Logs) Engine.Logs.Add(line);
             Engine.LogWriter?.WriteLine(line);
         }
     }
@@ -490,7 +485,6 @@ namespace UnityEngine
 
     public sealed class SleepTimeout
     {
-        public const int NeverSleep = -1;
         public const int SystemSetting = -2;
     }
 
@@ -521,12 +515,11 @@ namespace UnityEngine
         public Vector2 position { get; set; }
     }
 
-    /// <summary>Keys and the mouse as the host presses them: a key is down and held for one frame
-    /// and up the next.</summary>
+    /// <summary>Keys as the host presses them: a key is down and held for one frame and up the next;
+    /// the mouse is never pressed.</summary>
     public static class Input
     {
         static HashSet<KeyCode> _pending = new HashSet<KeyCode>(), _held = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
-        static HashSet<int> _mousePending = new HashSet<int>(), _mouseDown = new HashSet<int>();
 
         public static Vector3 mousePosition { get; set; }
         public static int touchCount => 0;
@@ -534,23 +527,20 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _held.Contains(key);
         public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
-        public static bool GetMouseButtonDown(int button) => _mouseDown.Contains(button);
+        public static bool GetMouseButtonDown(int button) => false;
 
         public static void PressKey(KeyCode key) => _pending.Add(key);
-        public static void PressMouseButton(int button) => _mousePending.Add(button);
 
         internal static void NextFrame()
         {
             _up = _held;
             _held = _pending;
             _pending = new HashSet<KeyCode>();
-            _mouseDown = _mousePending;
-            _mousePending = new HashSet<int>();
         }
 
         internal static void Reset()
         {
-            _pending.Clear(); _held.Clear(); _up.Clear(); _mousePending.Clear(); _mouseDown.Clear();
+            _pending.Clear(); _held.Clear(); _up.Clear();
         }
     }
 
