@@ -92,7 +92,7 @@ public static class Program
             .LastOrDefault(c => c.GetType().Name == names[0]) ?? throw new Exception("no active " + names[0]);
         foreach (var name in names.Skip(1).Take(names.Length - 1 - trailing))
             target = (target is IList list && int.TryParse(name, out var index) ? list[index] : Value(target, name))
-                ?? throw new Exception(name + " is not set");
+                ?? throw new Exception(name + " is not set, or not a member a scene wires");
         rest = names.Skip(names.Length - trailing).ToArray();
         return target;
     }

@@ -7,9 +7,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Drives the lesson: the intro first, then each part of StudyManager's LessonPlay in turn, its
-/// title card and then its panel, chosen by the part's type; after the last part it goes back
-/// home. A part's type is a LessonPartType name, and any other value is a quiz game's name.
+/// Drives the lesson: the intro first (in its place when the lesson lists it), then each part of
+/// StudyManager's LessonPlay in turn, its title card and then its panel, chosen by the part's type;
+/// after the last part it goes back home. A part's type is a LessonPartType name, and any other
+/// value is a quiz game's name.
 /// </summary>
 public class LessonScene : Singleton<LessonScene>
 {
@@ -42,7 +43,6 @@ public class LessonScene : Singleton<LessonScene>
         Singleton<AudioManager>.Instance.StopBackgroundSound();
         photoSlidePanel.LoadGameAssets();
         photoSlideVideoPanel.LoadGameAssets(Camera.main);
-        // A lesson that lists its intro plays it in its place.
         if (Parts.Any(x => x.type == nameof(LessonPartType.INTRO)))
         {
             NextPart();
