@@ -142,7 +142,7 @@ public static class Program
 
     static void TypeText(string path, string text)
     {
-        switch (Find(path, 0, out _))
+        switch (Holder(Find(path, 0, out _), c => c is TMP_InputField || c is InputField))
         {
             case TMP_InputField tmp:
                 tmp.Select();
@@ -159,9 +159,14 @@ public static class Program
         }
     }
 
+    /// <summary>A scene object stands for its first component that has what the command needs.</summary>
+    static object Holder(object target, Func<Component, bool> has) =>
+        (target is GameObject g ? g.transform : target) is Transform t ? t.GetComponents<Component>().FirstOrDefault(has) ?? target : target;
+
     static void Set(string path, string value)
     {
         var target = Find(path, 1, out var rest);
+        target = Holder(target, c => c.GetType().GetProperty(rest[0]) != null || Member(c.GetType(), rest[0]) != null);
         var property = target.GetType().GetProperty(rest[0], BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
         if (property != null) property.SetValue(target, Convert(value, property.PropertyType));
         else
