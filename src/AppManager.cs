@@ -70,6 +70,7 @@ public class AppManager : Singleton<AppManager>
             _lessonLearned = null;
             _userRole = null;
             _roleOption = null;
+            _userPermission = UserPermission.TRIAL;
         }
         else
         {

@@ -177,6 +177,7 @@ public class AudioManager : Singleton<AudioManager>
         yield return loader;
         if (!loader.Result.Error)
         {
+            _bgAudioClip = loader.AudioClip;
             PlayBackgroundSound(loader.AudioClip, false, StartWaitForBackgroundEnd);
         }
     }
@@ -184,9 +185,9 @@ public class AudioManager : Singleton<AudioManager>
     IEnumerator WaitForBackgroundEnd()
     {
         float currentTime = backgroundPlayer.time;
-        // Remaining time in real seconds. The clip length is divided by pitch, so a 120 s clip at
-        // pitch 2, played from 10 s, gives 120 / 2 - 10 = 50 s.
-        float waitTime = (backgroundPlayer.clip.length / backgroundPlayer.pitch) - currentTime;
+        // Remaining time in real seconds. The clip time left is divided by pitch, so a 120 s clip at
+        // pitch 2, played from 10 s, gives (120 - 10) / 2 = 55 s.
+        float waitTime = (backgroundPlayer.clip.length - currentTime) / backgroundPlayer.pitch;
         Debug.Log("Stop after " + waitTime + "s. Current time: " + currentTime + "s");
         yield return new WaitForSeconds(waitTime);
         PlayBackgroundSound();
@@ -220,6 +221,7 @@ public class AudioManager : Singleton<AudioManager>
         if (backgroundPlayer.isPlaying)
         {
             backgroundPlayer.Stop();
+            ClearWaitForBackgroundEnd();
         }
         PlayBackgroundSound();
     }
@@ -377,7 +379,7 @@ public class AudioManager : Singleton<AudioManager>
         {
             AudioSource audioSource = kvp.Value;
             audioSource.Stop();
-            Destroy(audioSource);
+            Destroy(audioSource.gameObject);
         }
         _audioChanels.Clear();
     }

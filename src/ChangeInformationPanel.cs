@@ -65,16 +65,21 @@ public class ChangeInformationPanel : MonoBehaviour
             return;
         }
 
+        // Kiểm tra sĩ số lớp là số nguyên.
+        if (!int.TryParse(newNumber, out int quantityStudent)) {
+            Singleton<ToastManager>.Instance.Show("Sĩ số lớp phải là số nguyên");
+            this.newNumber.Select();
+            return;
+        }
+
         // Gửi tín hiệu thay đổi thông tin lên server.
         ChangeInformation info = new ChangeInformation {
             class_name = newClassName,
             email = Singleton<AppManager>.Instance.GetUser().email,
             grade_id = gradePicker.GetValue<int>(),
-            quantity_student = int.Parse(newNumber)
+            quantity_student = quantityStudent
         };
 
-        // int.Parse throws on non-numeric or overflowing text. Only emptiness is checked before
-        // this point.
         StartCoroutine(ChangeInformation(info));
     }
 

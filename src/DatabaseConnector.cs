@@ -34,7 +34,8 @@ public class DatabaseConnector
 
     /// <summary>
     /// Copies the bundled database on first run and reopens the kept copy afterwards, so local data
-    /// survives restarts. All the work happens in the first step.
+    /// survives restarts. All the work happens in the first step, except the copy on Android, which
+    /// waits for the package to be read.
     /// </summary>
     public IEnumerator Create()
     {
@@ -43,6 +44,10 @@ public class DatabaseConnector
         if(File.Exists(path))
         {
             CreateDatabase(path);
+        }
+        else if (Application.platform == RuntimePlatform.Android)
+        {
+            yield return CreateInAndroid(path);
         }
         else
         {

@@ -21,12 +21,18 @@ public class EffectGradientTween : MonoBehaviour
     [ContextMenu("Execute")]
     public void startTween()
     {
+        // A tween still running is dropped and its colour restored before the colour is read again.
+        if (_tween != null)
+        {
+            _tween.Kill();
+            skin.color = cacheColor;
+        }
         skin = GetComponent<Graphic>();
         cacheColor = GetComponent<Graphic>().color;
         currentColor = 0f;
         // Total time is split across loops, e.g. time 2 and loop 4 give 0.5 s per pass. With loop
-        // -1 (endless) each pass takes the full time.
-        _tween = DOTween.To(() => currentColor, x => currentColor = x, 1, loop != -1 ? time / loop : time).OnUpdate(() =>
+        // -1 (endless) or 0 (one pass) each pass takes the full time.
+        _tween = DOTween.To(() => currentColor, x => currentColor = x, 1, loop > 0 ? time / loop : time).OnUpdate(() =>
           {
               skin.color = colorTween.Evaluate(currentColor);
           }).SetLoops(loop).OnComplete(() =>

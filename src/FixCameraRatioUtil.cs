@@ -94,6 +94,7 @@ public class FixCameraRatioUtil : MonoBehaviour
     {
       case DisplayManager.ResolutionScale.Default_1920x1080:
         enable = false;
+        GetComponent<Camera>().rect = new Rect(0f, 0f, 1f, 1f);
         break;
       case DisplayManager.ResolutionScale.Ratio_4_3:
         cameraRatio = new Vector2(4, 3);

@@ -53,7 +53,7 @@ public class HttpUtil
     Type type = obj.GetType();
 
     // chuyển đổi nếu là kiểu cơ bản hoặc không thể tách
-    if (type.IsPrimitive || obj is string || obj is decimal)
+    if (type.IsPrimitive || type.IsEnum || obj is string || obj is decimal || obj is DateTime)
     {
       sb.Append(Uri.EscapeDataString(prefix)).Append("=").Append(Uri.EscapeDataString(obj.ToString())).Append("&");
       return;
@@ -100,7 +100,7 @@ public class HttpUtil
 
   static void AddHeaders(UnityWebRequest webRequest, SendRequestOptions options)
   {
-    var headers = options?.Headers ?? new Dictionary<string, string>();
+    var headers = options?.Headers != null ? new Dictionary<string, string>(options.Headers) : new Dictionary<string, string>();
 
     if (!headers.ContainsKey("Content-Type"))
     {
@@ -305,8 +305,17 @@ public class HttpUtil
         Error = res.Error,
         Code = res.Code,
         Message = res.Message,
-        Data = res.Error ? default(T) : JsonUtility.FromJson<T>(res.Data),
       };
+      try
+      {
+        Result.Data = res.Error ? default(T) : JsonUtility.FromJson<T>(res.Data);
+      }
+      catch (ArgumentException e)
+      {
+        // A body that is not JSON is a failed request, not one that never ends.
+        Result.Error = true;
+        Result.Message = e.Message;
+      }
       IsDone = true;
     }
   }

@@ -122,7 +122,7 @@ public class SignInScene : MonoBehaviour
         var isSave = chkRememberMe.IsChecked && !isTrial;
         PlayerPrefs.SetInt("k.login.save", isSave ? 1 : 0);
         PlayerPrefs.SetString("k.login.save.email", isSave ? email : "");
-        PlayerPrefs.SetString("k.login.save.pwd", isSave ? password : "");
+        PlayerPrefs.SetString("k.login.save.pwd", "");
     }
     
     IEnumerator SendLogin(string email, string password, bool isTrial)

@@ -360,8 +360,8 @@ public class SignUpPanel : MonoBehaviour
     {
         _district = null;
         // Set before clearing the text, because assigning SelectedText raises OnWardTextChanged,
-        // which must see the flag and skip once.
-        _unloadDistricts = true;
+        // which must see the flag and skip once; an empty text raises nothing, so nothing is skipped.
+        _unloadDistricts = !wardAutocomplete.SelectedText.IsNullOrEmpty();
         wardAutocomplete.SelectedText = "";
         LoadSchools();
     }

@@ -564,7 +564,7 @@ public class SplashScene : MonoBehaviour
         if (catalogs != null && catalogs.Count > 0)
         {
             UnityEngine.Debug.Log("Có catalog mới → tải catalog");
-            var updateHandle = Addressables.UpdateCatalogs(catalogs, true);
+            var updateHandle = Addressables.UpdateCatalogs(catalogs, false);
             yield return updateHandle;
             Addressables.Release(updateHandle);
         }

@@ -112,6 +112,8 @@ public class StudyManager : Singleton<StudyManager>
         _lesson = lesson;
         Grade grade = GradeRepository.Instance.FindOneById(lesson.grade_id);
         _grade = grade;
+        _thematic = null;
+        _schoolLevel = null;
         // With a missing grade or grade id 0, the school level comes from the thematic. Otherwise
         // it is parsed from the grade's school-level string, and becomes null if that fails.
         if (_grade == null || _grade.id == 0) {

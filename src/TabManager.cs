@@ -174,9 +174,10 @@ public class TabManager : MonoBehaviour
             present_school_level_id = ES3.Load("s3.last_school_level", "-2");
         }
 
-        // int.Parse throws if id_school_levels holds anything but a plain integer, such as a null
-        // or a list of ids.
-        availableThematics = global::ThematicRepository.Instance.FindBySchoolLevel(int.Parse(present_school_level_id));
+        // A level that is not a plain integer, such as a null or a list of ids, counts as -1 (all
+        // levels), as for a user with no grade.
+        availableThematics = global::ThematicRepository.Instance.FindBySchoolLevel(
+            int.TryParse(present_school_level_id, out var schoolLevelId) ? schoolLevelId : -1);
     }
 
     void OnInputSubmit(string value)

@@ -156,12 +156,14 @@ public class UIAutocomplete : MonoBehaviour
         {
             string option = options[i];
             GameObject newItem = Object.Instantiate(_itemPrefrab, _contentTransform, false);
-            TMP_Text itemLabel = newItem.GetComponentInChildren<TMP_Text>();
+            // The dropdown may be hidden while the rows are made, so inactive labels count too.
+            TMP_Text itemLabel = newItem.GetComponentInChildren<TMP_Text>(true);
             if (itemLabel != null)
             {
                 itemLabel.text = option;
             }
-            Toggle toggle = newItem.GetComponent<Toggle>() ?? newItem.AddComponent<Toggle>();
+            Toggle toggle = newItem.GetComponent<Toggle>();
+            if (!toggle) toggle = newItem.AddComponent<Toggle>();
             // Per-iteration copy, because every closure would share the loop variable itself.
             int capturedIndex = i;
             // Fires on any toggle change, on or off.
@@ -198,8 +200,9 @@ public class UIAutocomplete : MonoBehaviour
     void OnItemClicked(int index, string text)
     {
         ClearOptions();
-        // Set before the assignment, since setting the text raises onValueChanged.
-        _disableTextChanged = true;
+        // Set before the assignment, since setting the text raises onValueChanged; the same text
+        // raises nothing, so nothing is swallowed then.
+        _disableTextChanged = _inputField.text != text;
         _inputField.text = text;
         onSelected?.Invoke(text);
     }

@@ -62,6 +62,8 @@ public class UIPageView : MonoBehaviour
             _dots.Clear();
         }
 
+        // A slide still running is dropped, so its callback cannot set a page of the old items.
+        DOTween.Kill(this);
         scrolling = false;
         currentPage = -1;
     }
@@ -199,7 +201,7 @@ public class UIPageView : MonoBehaviour
             {
                 scrolling = true;
 
-                Sequence s = DOTween.Sequence();
+                Sequence s = DOTween.Sequence().SetId(this);
                 s.Append(contentView.transform.DOLocalMoveX(targetPoint.x, 0.5f));
                 s.AppendCallback(delegate ()
                 {

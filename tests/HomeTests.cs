@@ -23,6 +23,16 @@ public class HomeTests
         Assert.Equal(("Nguyễn Văn An", "GIÁO VIÊN", "Đã hoàn thành 0 bài học"), (home.username.text, home.roleName.text, home.lessonFinish.text));
         Assert.Equal("background1", home.GetComponentsInChildren<UnityEngine.UI.Image>().Select(i => i.sprite?.name).First(n => n != null));
         Assert.True(host.RunUntil(() => AudioManager.Instance.IsBackgroundPlaying()));
+
+        // Coming home again 5 s into the 20 s track plays it anew, to its end, and frees the old clip.
+        var player = AudioManager.Instance.backgroundPlayer;
+        var first = player.clip;
+        host.Run(5);
+        SceneManager.LoadScene("HomeScene");
+        Assert.True(host.RunUntil(() => player.isPlaying && player.clip != first));
+        host.Run(17);
+        Assert.True(player.time > 16, player.time.ToString());
+        Assert.True(first == null);
     }
 
     [Fact]
@@ -53,6 +63,15 @@ public class HomeTests
         TabManager.Instance.topicDropdown.SetValue(2);
         host.Run(0.1);
         Assert.Equal(new[] { "Chào hỏi lễ phép", "Rửa tay đúng cách", "Giữ gìn đồ dùng cá nhân" }, Rows());
+
+        // A grade whose school level is not one id gives the topics of every level.
+        var grade = GradeRepository.Instance.FindOneById(18);
+        grade.id_school_levels = "1,3";
+        GradeRepository.Instance.Update(grade);
+        SceneManager.LoadScene("HomeScene");
+        host.WaitForHome();
+        Assert.Equal(new[] { "An toàn giao thông", "Kỹ năng sống" }, Options(TabManager.Instance.topicDropdown));
+        Assert.NotEmpty(Rows());
     }
 
     [Fact]
@@ -93,6 +112,10 @@ public class HomeTests
         host.Run(0.1);
         Assert.Equal(1, ES3.Load<int>("k.screen.scale.resolution"));
         Assert.Equal(0.75f, Camera.main.rect.width, 3);
+
+        Host.Active<SettingPanel>().ResolutionDropDown.SetValue(0);
+        host.Run(0.1);
+        Assert.Equal(new Rect(0, 0, 1, 1), Camera.main.rect);
     }
 
     [Fact]
@@ -170,6 +193,11 @@ public class HomeTests
         }
         Confirm();
         Assert.True(host.RunUntil(() => Host.Toast == "Bạn chưa nhập sĩ số lớp"));
+
+        panel.newNumber.text = "ba mươi";
+        panel.newClassName.text = "1B";
+        Confirm();
+        Assert.True(host.RunUntil(() => Host.Toast == "Sĩ số lớp phải là số nguyên"));
 
         panel.newNumber.text = "35";
         panel.newClassName.text = "1B";

@@ -85,9 +85,10 @@ public class SignInTests
         WaitForHome(host);
         Assert.Equal(ServerData["lessons"].Count(), LessonRepository.Instance.FindAll().Count);
 
+        Assert.Equal("", PlayerPrefs.GetString("k.login.save.pwd", null));
         Host.Online(keep: true);
         Assert.Equal(Teacher, Host.Active<SignInScene>().inputEmail.text);
-        Assert.Equal(TeacherPassword, Host.Active<SignInScene>().inputPassword.text);
+        Assert.Equal("", Host.Active<SignInScene>().inputPassword.text);
     }
 
     [Fact]

@@ -58,6 +58,9 @@ public class SignUpTests
     public void RegisteringThroughThePanelSignsTheNewTeacherIn()
     {
         var (host, panel) = OpenPanel();
+        panel.provincePicker.SetValue(2);
+        panel.provincePicker.SetValue(1);
+        PickWard(host, panel, "Phường Hoàn Kiếm", "Phường Hoàn Kiếm");
         PickWard(host, panel, "dong anh", "Xã Đông Anh");
         var email = "gv" + DateTime.Now.Ticks + "@school.example";
         FillIn(panel, email);

@@ -1,3 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -19,5 +23,39 @@ public class StartUpTests
 
         Host.Active<UIAlertDialog>().OnButtonClick();
         Assert.True(Engine.QuitRequested);
+    }
+
+    /// <summary>A network whose sign-in page answers every request with 200 and HTML.</summary>
+    static string SignInPage()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                var client = await listener.AcceptTcpClientAsync();
+                _ = Task.Run(async () =>
+                {
+                    using var stream = client.GetStream();
+                    var request = "";
+                    var buffer = new byte[4096];
+                    while (!request.Contains("\r\n\r\n")) request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer));
+                    var page = "<html><body>Wi-Fi</body></html>";
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes(
+                        $"HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: {page.Length}\r\nConnection: close\r\n\r\n{page}"));
+                    await Task.Delay(100);
+                    client.Dispose();
+                });
+            }
+        });
+        return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    [Fact]
+    public void AStartWhoseRepliesAreNotJsonGoesOnToSignIn()
+    {
+        var host = new Host(SignInPage()).Load("SplashScene");
+        Assert.True(host.RunUntil(() => Engine.ActiveScene == "SignInScene"));
     }
 }

@@ -722,7 +722,7 @@ namespace UnityEngine
         [SerializeField] AudioClip m_Clip;
         [SerializeField] float m_Volume = 1f;
         [SerializeField] bool m_Loop, m_Mute;
-        public AudioClip clip { get => m_Clip; set => m_Clip = value; }
+        public AudioClip clip { get => m_Clip; set { if (m_Clip != value) time = 0; m_Clip = value; } }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public bool mute { get => m_Mute; set => m_Mute = value; }
@@ -929,7 +929,10 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default;
-            var result = JsonConvert.DeserializeObject<T>(json, _settings);
+            T result;
+            // As in Unity, text that is not JSON throws an ArgumentException.
+            try { result = JsonConvert.DeserializeObject<T>(json, _settings); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
             NoNulls(result, 0);
             return result;
         }
