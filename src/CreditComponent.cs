@@ -64,6 +64,8 @@ public class CreditComponent : MonoBehaviour
 
     private void OnDisable()
     {
+	    // A send cut off by the disable frees the button for the next time.
+	    sendButton.enabled = true;
 	    if (backgroundImage) backgroundImage.sprite = null;
 	    // The file-loaded sprite is destroyed here rather than released, because it did not come
 	    // from Addressables.

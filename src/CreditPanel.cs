@@ -91,6 +91,8 @@ public class CreditPanel : MonoBehaviour
 				        LessonScene.Instance.NextPart();
 				        return;
 			        }
+			        // A second load of the same key ends here: the first one has made the component.
+			        if (_prefabs.ContainsKey(key)) return;
 			        _prefabs.Add(key, handle.Result);
 			        CreateComponent(key, handle.Result);
 		        };

@@ -129,7 +129,7 @@ public class OutroPanel : MonoBehaviour
 
     /// <summary>
     /// Maps grade 1 to the first clip and clamps grades past the end to the last clip; grade 0 or
-    /// below gives a negative index.
+    /// below also takes the first clip.
     /// </summary>
     private AssetReferenceT<VideoClip> SetGradeVideoClip(int grade_id)
     {
@@ -137,6 +137,10 @@ public class OutroPanel : MonoBehaviour
         if (num >= videoRefs.Length)
         {
             num = videoRefs.Length - 1;
+        }
+        if (num < 0)
+        {
+            num = 0;
         }
         return videoRefs[num];
     }
@@ -198,6 +202,7 @@ public class OutroPanel : MonoBehaviour
         {
             yield break;
         }
+        videoPlayer.source = VideoSource.VideoClip;
         videoPlayer.clip = _assetHandler.Result;
         videoPlayer.Prepare();
     }

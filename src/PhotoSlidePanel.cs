@@ -67,10 +67,10 @@ public class PhotoSlidePanel : MonoBehaviour
             switch (Singleton<DisplayManager>.Instance.GetResolutionScale())
             {
                 case (int)DisplayManager.ResolutionScale.Ratio_16_10:
-                    _viewSize = new Vector2(1920f, 1080f);
+                    _viewSize = new Vector2(1728f, 1080f);
                     break;
                 case (int)DisplayManager.ResolutionScale.Ratio_16_9:
-                    _viewSize = new Vector2(1620f, 1080f);
+                    _viewSize = new Vector2(1920f, 1080f);
                     break;
                 case (int)DisplayManager.ResolutionScale.Ratio_3_2:
                     _viewSize = new Vector2(1620f, 1080f);

@@ -114,10 +114,10 @@ public class PhotoSlideVideoPanel : MonoBehaviour
             switch ((DisplayManager.ResolutionScale)Singleton<DisplayManager>.Instance.GetResolutionScale())
             {
                 case DisplayManager.ResolutionScale.Ratio_16_10:
-                    _viewSize = new Vector2(1920f, 1080f);
+                    _viewSize = new Vector2(1728f, 1080f);
                     break;
                 case DisplayManager.ResolutionScale.Ratio_16_9:
-                    _viewSize = new Vector2(1620f, 1080f);
+                    _viewSize = new Vector2(1920f, 1080f);
                     break;
                 case DisplayManager.ResolutionScale.Ratio_3_2:
                     _viewSize = new Vector2(1620f, 1080f);
@@ -370,6 +370,7 @@ public class PhotoSlideVideoPanel : MonoBehaviour
             // file.
             float currentTime = (float)videoPlayer.time;
             videoPlayer.time = Mathf.Max(currentTime - 5, 0);
+            isCompleted = false;
         }
         else
         {
@@ -624,6 +625,7 @@ public class PhotoSlideVideoPanel : MonoBehaviour
         LessonScene.Instance.slideCountDownPanel.SetActive(false);
 
         currentFile = lessonFiles[curIndex];
+        isCompleted = false;
         var newIsVideoView = IsVideoView();
         var nextPage = uiSlideView.HasNextPage();
 
@@ -702,6 +704,7 @@ public class PhotoSlideVideoPanel : MonoBehaviour
         LessonScene.Instance.slideCountDownPanel.SetActive(false);
 
         currentFile = lessonFiles[curIndex];
+        isCompleted = false;
         var newIsVideoView = IsVideoView();
         var prevPage = uiSlideView.HasPrevPage();
 

@@ -55,7 +55,7 @@ public class SlideCountDownPanel: MonoBehaviour
     public void Pause()
     {
         _isRunning = false;
-        if(enabled && _tickRoutine != null)
+        if(_tickRoutine != null)
         {
             StopCoroutine(_tickRoutine);
             _tickRoutine = null;

@@ -122,15 +122,14 @@ public class TeacherGuidePanel : MonoBehaviour
         if (guideItems.Count > 0)
         {
             float height = 0f;
+            // The shared size grows by one a click, up to the maximum, and every item in use takes it.
+            if (currentGuideFontSize < FONT_SIZE_MAX) currentGuideFontSize++;
 
             foreach (GameObject item in guideItems)
             {
                 TeacherGuideItem guideDetail = item.GetComponent<TeacherGuideItem>();
-                if (guideDetail.content != null && guideDetail.content.fontSize < FONT_SIZE_MAX)
+                if (guideDetail.content != null && guideDetail.IsUsed)
                 {
-                    // The shared size grows once per item that is still under the maximum, so with
-                    // three items one click moves the size by up to 3.
-                    currentGuideFontSize++;
                     height += guideDetail.Create(guideDetail.Text(), currentGuideFontSize);
                 }
             }
@@ -144,13 +143,13 @@ public class TeacherGuidePanel : MonoBehaviour
         if (guideItems.Count > 0)
         {
             float height = 0f;
+            if (currentGuideFontSize > FONT_SIZE_MIN) currentGuideFontSize--;
 
             foreach (GameObject item in guideItems)
             {
                 TeacherGuideItem guideDetail = item.GetComponent<TeacherGuideItem>();
-                if (guideDetail.content != null && guideDetail.content.fontSize > FONT_SIZE_MIN)
+                if (guideDetail.content != null && guideDetail.IsUsed)
                 {
-                    currentGuideFontSize--;
                     height += guideDetail.Create(guideDetail.Text(), currentGuideFontSize);
                 }
             }

@@ -48,6 +48,7 @@ public class VideoStoryPanel : MonoBehaviour
 
         string path = LessonScene.Instance.GetCurrentPath();
 
+        _videoPath = "";
         if (FileUtil.DirectoryExists(path))
         {
             var fileInfo = new DirectoryInfo(path)
@@ -57,7 +58,7 @@ public class VideoStoryPanel : MonoBehaviour
         }
 
 
-        // When the folder holds no video, the part is skipped right away.
+        // When the folder is missing or holds no video, the part is skipped right away.
         if (_videoPath == "" || _videoPath == string.Empty)
         {
             this.NextPart();
@@ -128,6 +129,7 @@ public class VideoStoryPanel : MonoBehaviour
                 // The drop position is applied to the player, and the drag flag clears after one
                 // second so Update does not move the slider back while the seek settles.
                 videoPlayer.time = val;
+                _isCompleted = false;
 
                 SetTimer((int)val);
 
@@ -224,6 +226,7 @@ public class VideoStoryPanel : MonoBehaviour
             var cT = (float)videoPlayer.time;
             // Left or PageUp goes back 5 seconds, never before 0.
             videoPlayer.time = Mathf.Max(cT - 5, 0);
+            _isCompleted = false;
         }
         else if (Input.GetKeyDown(KeyCode.DownArrow))
         {

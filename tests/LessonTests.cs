@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -94,6 +95,19 @@ public class LessonTests
         Assert.True(host.RunUntil(() => Host.Active<PhotoSlideVideoPanel>() != null));
         for (var i = 0; i < 8 && Host.At("PHOTO_SLIDE_VIDEO"); i++) Host.Press(host, KeyCode.RightArrow);
         Assert.True(Host.At("VIDEO_STORY"));
+
+        // Two videos in a row: the first forward press on the second one skips 10 s within it.
+        var folder = StudyManager.Instance.LessonPlay.path + "anh-va-video/";
+        foreach (var photo in Directory.GetFiles(folder, "*.png")) File.Delete(photo);
+        File.Copy(folder + "video1.mp4", folder + "video2.mp4");
+        LessonScene.Instance.PrevPart();
+        Assert.True(host.RunUntil(() => Host.Active<PhotoSlideVideoPanel>()?.videoPlayer.isPlaying == true));
+        var player = Host.Active<PhotoSlideVideoPanel>().videoPlayer;
+        var first = player.url;
+        for (var i = 0; i < 8 && player.url == first; i++) Host.Press(host, KeyCode.RightArrow);
+        Host.Press(host, KeyCode.RightArrow);
+        Assert.True(Host.At("PHOTO_SLIDE_VIDEO"));
+        Assert.True(player.time >= 10);
     }
 
     [Fact]
@@ -106,6 +120,12 @@ public class LessonTests
         host.Run(0.2);
         for (var i = 0; i < 5 && Host.At("VIDEO_STORY"); i++) Host.Press(host, KeyCode.RightArrow, 0.2);
         Assert.True(Host.At("TouchAndVote"));
+
+        // Back to the story once its folder is gone: it is skipped, not played from the last path.
+        Directory.Delete(StudyManager.Instance.LessonPlay.path + "cau-chuyen", true);
+        LessonScene.Instance.PrevPart();
+        Assert.True(host.RunUntil(() => Host.At("VIDEO_STORY")));
+        Assert.True(host.RunUntil(() => Host.At("TouchAndVote"), 10));
     }
 
     [Fact]
@@ -183,9 +203,11 @@ public class LessonTests
         Assert.Equal("Gợi ý cho giáo viên", guide.GuideTitle.text);
         Assert.Equal(new[] { "Cho học sinh quan sát từng bức tranh. <br>Hỏi: <b>Các bạn nhỏ đang làm gì?</b>",
             "Nhắc học sinh đi bộ trên vỉa hè và nắm tay người lớn khi qua đường." }, items.Select(i => i.Text()));
-        for (var i = 0; i < 40; i++) guide.IncreaseGuideFontsize();
+        guide.IncreaseGuideFontsize();
+        Assert.All(items, i => Assert.Equal(25, i.content.fontSize));
+        for (var i = 0; i < 50; i++) guide.IncreaseGuideFontsize();
         Assert.All(items, i => Assert.Equal(64, i.content.fontSize));
-        for (var i = 0; i < 40; i++) guide.DecreaseGuideFontsize();
+        for (var i = 0; i < 50; i++) guide.DecreaseGuideFontsize();
         Assert.All(items, i => Assert.Equal(18, i.content.fontSize));
 
         UnityEngine.UI.GraphicRaycaster.Hovered = null;
