@@ -58,7 +58,10 @@ public class FortuneWheelTests
         var host = Host.StartLesson();
         var game = Open(host);
         game.ChooseUserCount(1);
-        game.SetQuestionInfo(new QuestionWheel { question = "Câu hỏi thử", answer = "NAM AN" });
+        // A first word longer than the line limit gets a line of its own.
+        game.SetQuestionInfo(new QuestionWheel { question = "Câu hỏi thử", answer = "XEĐẠPĐIỆNTỬ AN" });
+        Assert.Equal(11, game.boxAnswer.attachment.GetComponent<UIGrid>().col);
+        game.SetQuestionInfo(new QuestionWheel { question = "Câu hỏi thử", answer = "NAM ANH" });
         (int, string) State() => (game.CurrentTurn.score, game.CurrentTurn.id);
 
         // SCORE: the slice's points per matched letter; a match keeps the turn.
@@ -69,7 +72,10 @@ public class FortuneWheelTests
         Spin(host, game, "x2");
         Pick(host, game, "A");
         Assert.Equal((600, "1"), State());
-        // DIVINE: a miss halves the score, and the turn passes.
+        // DIVINE: a match leaves the score and keeps the turn; a miss halves it, and the turn passes.
+        Spin(host, game, "Chia đôi");
+        Pick(host, game, "H");
+        Assert.Equal((600, "1"), State());
         Spin(host, game, "Chia đôi");
         Pick(host, game, "X");
         Assert.Equal((0, "2"), State());

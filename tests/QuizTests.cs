@@ -35,7 +35,9 @@ public class QuizTests
         Tap(host, game.boxAnswer.items.Find(x => !x.Data.isCorrect), 5.1);
         Assert.Equal(("0", "1"), (game.rightLabel.text, game.wrongLabel.text));
         var first = game.mainQuestionLabel.text;
-        Tap(host, Right(), 7.1);
+        Tap(host, Right(), 6);
+        Assert.True(game.boxAnswer.blocker.activeSelf);
+        host.Run(1.1);
         Assert.Equal(("1", "1"), (game.rightLabel.text, game.wrongLabel.text));
         Assert.NotEqual(first, game.mainQuestionLabel.text);
 
@@ -48,6 +50,19 @@ public class QuizTests
         Assert.Equal("Tiếp Theo", game.skipButton.GetComponentInChildren<TMPro.TMP_Text>().text);
         Tap(host, game.skipButton, 0.1);
         Assert.True(Host.At("5"));
+
+        // Again, each answer right at once: skip stays off through the reveal, and on at the end.
+        LessonScene.Instance.PrevPart();
+        Assert.True(host.RunUntil(() => Host.At("4") && Host.Active<TNDSGame>()?.mainQuestionLabel.text.Length > 0));
+        game = Host.Active<TNDSGame>();
+        for (var i = 0; i < 2; i++)
+        {
+            Tap(host, Right(), 3);
+            Assert.False(game.skipButton.enabled);
+            host.Run(4.1);
+        }
+        Tap(host, Right(), 2.2);
+        Assert.True(game.endGame.activeSelf && game.skipButton.enabled);
     }
 
     [Fact]
@@ -66,7 +81,9 @@ public class QuizTests
         Assert.Equal(("1", "1"), (game.rightLabel.text, game.wrongLabel.text));
         Assert.Equal(Vector3.one * 2, Right().transform.localScale);
 
-        host.Run(5);
+        host.Run(3);
+        Assert.True(game.boxAnswer.blocker.activeSelf);
+        host.Run(2);
         Tap(host, game.skipButton, 0.6);
         Assert.Equal(Vector3.one * 2, Right().transform.localScale);
         Assert.True(game.endGame.activeSelf);

@@ -57,6 +57,7 @@ public class TouchGamesTests
         game.AnswerClicked();
         host.Run(2);
         Assert.Equal("Khi qua đường, em cần nắm tay ai?", game.textQuestion.text);
+        Assert.All(game.imageAnswers.GetComponentsInChildren<TouchAndVoteAnswer>(), r => Assert.Equal(0, r.imageMask.fillAmount));
         game.AnswerClicked();
         host.Run(7);
         game.AnswerClicked();

@@ -30,9 +30,7 @@ namespace WELVARIO.FindColumnAnswer
                 x.gameObject.SetActive(false);
             }
 
-            // index trails the loop by one, so a reused cell gets the previous position and the
-            // first gets -1, which SetDataItem skips animating; new cells continue from the last
-            // reused position.
+            // A reused cell gets its own position; new cells continue from the last reused one.
             var index = -1;
             var charWasNotCreated = new List<CharInfo>();
             for (int i = 0; i < _data.Count; i++)
@@ -42,8 +40,8 @@ namespace WELVARIO.FindColumnAnswer
                 {
                     var charItem = items[i];
                     charItem.gameObject.SetActive(true);
-                    SetDataItem(index, x, charItem, onClick);
                     index = i;
+                    SetDataItem(index, x, charItem, onClick);
                 }
                 else
                 {
@@ -108,9 +106,9 @@ namespace WELVARIO.FindColumnAnswer
             //khi hiện chữ -> xuất hiện tuần tự từ trái qua phải
             item.imageCellBackground.transform.localPosition = new Vector3(100 * (_index % 2 == 0 ? 1 : -1), 0, 0);
             var sq = DOTween.Sequence();
-            // Even rows reveal left to right at 0.1 s per cell; odd rows count down from
-            // items.Count, so they reveal right to left.
-            sq.AppendInterval(0.1f * (_index % 2 == 0 ? itemIndex : (items.Count - itemIndex)));
+            // Even rows reveal left to right at 0.1 s per cell; odd rows count down from the
+            // word's length, so they reveal right to left.
+            sq.AppendInterval(0.1f * (_index % 2 == 0 ? itemIndex : (_data.Count - itemIndex)));
             sq.Append(item.GetComponent<CanvasGroup>().DOFade(1, 0.5f).From(0));
             sq.Join(item.imageCellBackground.transform.DOLocalMoveX(0f, 0.5f).SetEase(curve));
         }

@@ -234,13 +234,14 @@ namespace WELVARIO.Fortune
             {
                 // Sets columns to the letters of the words that fit before limitCol is passed.
                 // With limitCol 8 and words of 4, 3, 5 letters, totals run 4, 7, 12, so col
-                // becomes 7. If every word fits, col is left as it was.
+                // becomes 7. If every word fits, col is left as it was; a first word longer than
+                // limitCol gets a line of its own.
                 for (int i = 0; i < words.Length; i++)
                 {
                     total += words[i].Length;
                     if (total > boxAnswer.limitCol)
                     {
-                        boxAnswer.attachment.GetComponent<UIGrid>().col = total - words[i].Length;
+                        boxAnswer.attachment.GetComponent<UIGrid>().col = i == 0 ? total : total - words[i].Length;
                         break;
                     }
                 }
@@ -521,8 +522,9 @@ namespace WELVARIO.Fortune
                 seq.AppendCallback(() =>
                 {
                     winOutLineBoxEffect.gameObject.SetActive(false);
-                    // A SCORE slice of 100 with 3 matched letters adds 300.
-                    cacheScore *= countValidate;
+                    // A SCORE slice of 100 with 3 matched letters adds 300. DIVINE's halving is for a
+                    // miss only, so a match adds nothing there.
+                    cacheScore = Mathf.Max(cacheScore, 0) * countValidate;
                     CurrentTurn.score += cacheScore;
                     boxUsers.Items.Find((x) => (x.Data != null && x.Data == CurrentTurn)).UpdateScore();
                     if (validateChar == boxAnswer.DataSource.Count)

@@ -41,10 +41,9 @@ namespace WELVARIO.Fortune
                     } else {
                         Destroy(gameObject);
                     }
+                    return;
                 }
             }
-            // Also runs after the timer expires in the same frame, so onDestroy may be called
-            // twice.
             if (ps)
             {
                 if (!ps.IsAlive())

@@ -47,7 +47,7 @@ namespace WELVARIO.QuizKS
         }
 
         /// <summary>
-        /// Handles are stored only on success, so a failed load is neither released nor passed to
+        /// Handles are stored only on success; a failed load is released at once and not passed to
         /// onCompleted.
         /// </summary>
         public IEnumerator LoadAsset(AssetReferenceT<AudioClip> assetRef, Action<AudioClip> onCompleted)
@@ -55,7 +55,11 @@ namespace WELVARIO.QuizKS
             if (assetRef == null || !assetRef.RuntimeKeyIsValid()) yield break;
             var handler = assetRef.LoadAssetAsync<AudioClip>();
             yield return handler;
-            if (handler.Status != AsyncOperationStatus.Succeeded) yield break;
+            if (handler.Status != AsyncOperationStatus.Succeeded)
+            {
+                Addressables.Release(handler);
+                yield break;
+            }
             _handleAudioClips.Add(handler);
             onCompleted(handler.Result);
         }

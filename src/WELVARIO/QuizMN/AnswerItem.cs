@@ -47,7 +47,10 @@ namespace WELVARIO.QuizMN
             var handler = assetRef.LoadAssetAsync<AudioClip>();
             yield return handler;
             if (handler.Status != AsyncOperationStatus.Succeeded)
+            {
+                Addressables.Release(handler);
                 yield break;
+            }
 
             // Only succeeded handles are kept, so OnDestroy releases exactly what was loaded.
             _handleAudioClips.Add(handler);

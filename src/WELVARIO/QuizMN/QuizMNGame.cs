@@ -182,19 +182,14 @@ namespace WELVARIO.QuizMN
         {
             if (!AudioManager.Instance.IsActionEnabled() || !_typerSound) return;
 
-            var isNew = false;
             if (!_sourceTyper)
             {
                 var tyLb = new GameObject();
                 _sourceTyper = tyLb.AddComponent<AudioSource>();
                 _sourceTyper.clip = _typerSound;
                 _sourceTyper.loop = true;
-                isNew = true;
             }
-            if (!isNew)
-            {
-                _sourceTyper.Play();
-            }
+            _sourceTyper.Play();
         }
 
         public void StopTyperSound()
@@ -345,14 +340,14 @@ namespace WELVARIO.QuizMN
                     }));
                     return;
                 }
-                // The next question comes at 5 s and the blocker lifts at 3 s, so for those 2 s
-                // the grown answer can still be clicked.
+                // The next question comes and the blocker lifts at 5 s, so the grown answer can't
+                // be clicked again before then.
                 StartCoroutine(DelayAction(5f, () =>
                 {
                     StopBgAudioCoroutine();
                     PickQuestion();
                 }));
-                StartCoroutine(DelayAction(3f, () =>
+                StartCoroutine(DelayAction(5f, () =>
                 {
                     boxAnswer.blocker.SetActive(false);
                 }));
@@ -415,7 +410,7 @@ namespace WELVARIO.QuizMN
                           StopBgAudioCoroutine();
                           PickQuestion();
                       }));
-                     StartCoroutine(DelayAction(3f, () =>
+                     StartCoroutine(DelayAction(5f, () =>
                      {
                          boxAnswer.blocker.SetActive(false);
                      }));
@@ -456,9 +451,10 @@ namespace WELVARIO.QuizMN
         /// </summary>
         public void PickQuestion()
         {
+            // An answer tapped within the first second keeps skip off until its own callbacks.
             StartCoroutine(DelayAction(1, () =>
             {
-                skipButton.enabled = true;
+                skipButton.enabled = !boxAnswer.blocker.activeSelf;
             }));
             // Undoes the last reveal: the anchor and item scales go back to their start values
             // before the new answers are set.
@@ -487,7 +483,8 @@ namespace WELVARIO.QuizMN
             }
             var loader = new AudioClipLoader(path);
             yield return loader;
-            if (loader.Result.Error == false)
+            // Another load of the same file may have finished first.
+            if (loader.Result.Error == false && !_audioQuestions.ContainsKey(key))
             {
                 _audioQuestions.Add(key, loader.AudioClip);
             }
@@ -602,6 +599,12 @@ namespace WELVARIO.QuizMN
         [ContextMenu("Preload")]
         public void PreloadGame()
         {
+            // The sprites of an earlier visit are made from files here, so they are destroyed too.
+            foreach (var sprite in spriteCollection.Values.Values)
+            {
+                Destroy(sprite.texture);
+                Destroy(sprite);
+            }
             spriteCollection.Values.Clear();
             if (!container.Questions.Any()) return;
             var path = LessonScene.Instance ? LessonScene.Instance.GetCurrentPath() : Application.persistentDataPath + "/";

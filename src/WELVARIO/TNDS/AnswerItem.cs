@@ -40,7 +40,7 @@ namespace WELVARIO.TNDS
         public AnswerInfo Data => _data;
 
         /// <summary>
-        /// A failed load is neither recorded nor released, and onCompleted is skipped.
+        /// A failed load is released at once and not recorded, and onCompleted is skipped.
         /// </summary>
         public IEnumerator LoadAsset(AssetReferenceT<AudioClip> assetRef, Action<AudioClip> onCompleted)
         {
@@ -51,6 +51,7 @@ namespace WELVARIO.TNDS
             yield return handler;
             if (handler.Status != AsyncOperationStatus.Succeeded)
             {
+                Addressables.Release(handler);
                 yield break;
             }
 

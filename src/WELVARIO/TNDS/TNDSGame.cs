@@ -101,6 +101,7 @@ namespace WELVARIO.TNDS
             {
                 Addressables.Release(audioHandle);
             }
+            if (_sourceTyper) Destroy(_sourceTyper.gameObject);
         }
 
         public void NextPart()
@@ -208,20 +209,14 @@ namespace WELVARIO.TNDS
         {
             if (!AudioManager.Instance.IsActionEnabled() || !_typerSound) return;
 
-            bool isNew = false;
-
             if (!_sourceTyper)
             {
                 _sourceTyper = new GameObject().AddComponent<AudioSource>();
                 _sourceTyper.clip = _typerSound;
                 _sourceTyper.loop = true;
-                isNew = true;
             }
 
-            if (!isNew)
-            {
-                _sourceTyper.Play();
-            }
+            _sourceTyper.Play();
         }
         
         public void StopTyperSound()
@@ -296,8 +291,8 @@ namespace WELVARIO.TNDS
         {
             // The skip control stays disabled for the first 2 seconds of each question.
             // ChooseAnswer and AutoChooseRightAnswer turn it off, and it only comes back through
-            // this delay or their own delayed callbacks.
-            StartCoroutine(DelayAction(2f, () => skipButton.enabled = true));
+            // this delay, unless an answer is being shown by then, or their own delayed callbacks.
+            StartCoroutine(DelayAction(2f, () => skipButton.enabled = !boxAnswer.blocker.activeSelf));
             // Precondition: container.Questions must not be empty. Each question is taken from the
             // front and removed, so it is shown only once. Callers check Count before they reach
             // this line.
@@ -316,13 +311,14 @@ namespace WELVARIO.TNDS
 
             if (answerInfo.isCorrect)
             {
-                // Timing for a right answer, counted from the click: the score updates at 2 s, the
-                // blocker lifts at 5 s (2 + 3), and the next question appears at 7 s (2 + 5). For
-                // those 2 seconds the player sees the revealed answer with input still blocked.
+                // Timing for a right answer, counted from the click: the score updates at 2 s, and
+                // the next question appears and the blocker lifts at 7 s (2 + 5). Until then the
+                // player sees the revealed answer with input still blocked.
                 StartCoroutine(DelayAction(2f, () =>
                 {
                     _intRights += 1;
                     rightLabel.text = _intRights.ToString();
+                    AudioManager.Instance.PlayEffectSound(_rightSounds.GetRandom());
                     
                     // The end check runs after the score is counted, so the last right answer is
                     // included in the total. On this branch the blocker stays on, which keeps the
@@ -330,13 +326,14 @@ namespace WELVARIO.TNDS
                     if (container.Questions.Count <= 0)
                     {
                         endGame.SetActive(true);
+                        skipButton.enabled = true;
                         skipButton.GetComponentInChildren<TextMeshProUGUI>().text = "Tiếp Theo";
                         return;
                     }
 
                     StartCoroutine(DelayAction(5f, PickQuestion));
                     
-                    StartCoroutine(DelayAction(3, () =>
+                    StartCoroutine(DelayAction(5, () =>
                     {
                         boxAnswer.blocker.SetActive(false);
                     }));
@@ -345,7 +342,8 @@ namespace WELVARIO.TNDS
             else
             {
                 // A wrong answer keeps the same question. The score and sound come at 2 s and the
-                // blocker lifts at 5 s, so the player can try again. No new question is picked.
+                // blocker and skip come back at 5 s, so the player can try again or skip. No new
+                // question is picked.
                 StartCoroutine(DelayAction(2f, () =>
                 {
                     _intWrongs += 1;
@@ -357,6 +355,7 @@ namespace WELVARIO.TNDS
                 StartCoroutine(DelayAction(5f, () =>
                 {
                     boxAnswer.blocker.SetActive(false);
+                    skipButton.enabled = true;
                 }));
             }
         }

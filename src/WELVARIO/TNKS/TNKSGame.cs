@@ -127,21 +127,15 @@ namespace WELVARIO.TNKS
                 return;
             if (!_typerSound)
                 return;
-            // A newly created source is not played on this call; only a later call starts it.
-            var isCreate = false;
             if (!_sourceTyper)
             {
                 var go = new GameObject();
                 _sourceTyper = go.AddComponent<AudioSource>();
                 _sourceTyper.clip = _typerSound;
                 _sourceTyper.loop = true;
-                isCreate = true;
             }
 
-            if (!isCreate)
-            {
-                _sourceTyper.Play();
-            }
+            _sourceTyper.Play();
         }
 
         public void StopTyperSound()
@@ -466,9 +460,11 @@ namespace WELVARIO.TNKS
                     answerTypeLabel.text = "";
                     percentLabel.text = "";
                     countChooseLabel.text = "";
-                    StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = newArray[_curentPageFinal].countChoose.ToString(); }));
+                    // The delayed labels keep this page's entry, whatever page is shown by then.
+                    var page = newArray[_curentPageFinal];
+                    StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = page.countChoose.ToString(); }));
                     answerTypeLabel.text = "Đáp Án: " + arrBullet[newArray[_curentPageFinal].indexGate];
-                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)newArray[_curentPageFinal].countChoose / (float)_totalAnswerCount) * 100)).ToString()) + "%"; }));
+                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)page.countChoose / (float)_totalAnswerCount) * 100)).ToString()) + "%"; }));
                 }
             }
         }

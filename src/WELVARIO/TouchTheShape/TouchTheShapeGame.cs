@@ -311,7 +311,7 @@ namespace WELVARIO.TouchTheShape
                     .Append(icon.DOFade(0, 0.5f))
                     .Join(icon.transform.DOScale(1.5f, 0.5f).SetEase(Ease.InBack))
                     .Join(face.DOFade(0, 0.5f))
-                    .Join(icon.transform.DOScale(1.5f, 0.5f).SetEase(Ease.InBack))
+                    .Join(face.transform.DOScale(1.5f, 0.5f).SetEase(Ease.InBack))
                     .Append(shape.transform.DOScaleX(0, 0.3f))
                     .Append(shape.transform.DOScaleX(1, 0.3f))
                     .Append(shape.transform.DOScaleX(0, 0.3f))

@@ -224,6 +224,8 @@ namespace WELVARIO.TouchToVote
             textName.text = "";
             textVoted.text = "";
             slider.value = 0;
+            imageMask.fillAmount = 0;
+            imageBG.color = _colorDefault;
             imageValue.color = _colorDefault;
 
             gameObject.SetActive(false);
