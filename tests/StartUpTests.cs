@@ -40,7 +40,9 @@ public class StartUpTests
                     using var stream = client.GetStream();
                     var request = "";
                     var buffer = new byte[4096];
-                    while (!request.Contains("\r\n\r\n")) request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer));
+                    int read;
+                    while (!request.Contains("\r\n\r\n") && (read = await stream.ReadAsync(buffer)) > 0)
+                        request += Encoding.ASCII.GetString(buffer, 0, read);
                     var page = "<html><body>Wi-Fi</body></html>";
                     await stream.WriteAsync(Encoding.ASCII.GetBytes(
                         $"HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: {page.Length}\r\nConnection: close\r\n\r\n{page}"));
