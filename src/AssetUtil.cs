@@ -37,17 +37,17 @@ public class AssetUtil
       yield break;
     }
 
-    using (var sendPacket = UnityWebRequestMultimedia.GetAudioClip("file://" + path, audioType))
+    using (var request = UnityWebRequestMultimedia.GetAudioClip("file://" + path, audioType))
     {
-      yield return sendPacket.SendWebRequest();
+      yield return request.SendWebRequest();
 
-      if (sendPacket.result != UnityWebRequest.Result.Success)
+      if (request.result != UnityWebRequest.Result.Success)
       {
         onDone?.Invoke(new()
         {
           Error = true,
-          Code = sendPacket.responseCode,
-          Message = sendPacket.error,
+          Code = request.responseCode,
+          Message = request.error,
         });
 
         yield break;
@@ -56,9 +56,9 @@ public class AssetUtil
       onDone?.Invoke(new()
       {
         Error = false,
-        Code = sendPacket.responseCode,
+        Code = request.responseCode,
         Message = "",
-        Data = DownloadHandlerAudioClip.GetContent(sendPacket),
+        Data = DownloadHandlerAudioClip.GetContent(request),
       });
     }
   }
@@ -99,29 +99,29 @@ public class AssetUtil
 
   private static IEnumerator LoadSprite(string path, Action<HttpResult<Sprite>> onDone)
   {
-    using (var sendPacket = UnityWebRequestTexture.GetTexture("file://" + path))
+    using (var request = UnityWebRequestTexture.GetTexture("file://" + path))
     {
-      yield return sendPacket.SendWebRequest();
+      yield return request.SendWebRequest();
 
-      if (sendPacket.result != UnityWebRequest.Result.Success)
+      if (request.result != UnityWebRequest.Result.Success)
       {
         onDone?.Invoke(new()
         {
           Error = true,
-          Code = sendPacket.responseCode,
-          Message = sendPacket.error,
+          Code = request.responseCode,
+          Message = request.error,
         });
 
         yield break;
       }
 
-      var tex = DownloadHandlerTexture.GetContent(sendPacket);
+      var tex = DownloadHandlerTexture.GetContent(request);
       var sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 
       onDone?.Invoke(new()
       {
         Error = false,
-        Code = sendPacket.responseCode,
+        Code = request.responseCode,
         Message = "",
         Data = sprite,
       });

@@ -109,11 +109,11 @@ public class HttpUtil
 
     if (!headers.ContainsKey("Authorization"))
     {
-      var User = AppManager.Instance.GetUser();
+      var user = AppManager.Instance.GetUser();
 
-      if (User != null)
+      if (user != null)
       {
-        headers.Add("Authorization", $"Bearer {User.token}");
+        headers.Add("Authorization", $"Bearer {user.token}");
       }
     }
 
@@ -137,12 +137,12 @@ public class HttpUtil
       }
     }
 
-    using (var sendPacket = new UnityWebRequest(newUrl, (options?.Method ?? HttpMethod.GET).ToString())
+    using (var webRequest = new UnityWebRequest(newUrl, (options?.Method ?? HttpMethod.GET).ToString())
     {
       timeout = options?.Timeout ?? 30,
     })
     {
-      AddHeaders(sendPacket, options);
+      AddHeaders(webRequest, options);
 
       if (!(options == null || options.Method == HttpMethod.GET || options.Method == HttpMethod.DELETE))
       {
@@ -151,31 +151,31 @@ public class HttpUtil
           var json = JsonUtility.ToJson(options.Data);
           var requestBytes = Encoding.UTF8.GetBytes(json);
 
-          sendPacket.uploadHandler = new UploadHandlerRaw(requestBytes);
+          webRequest.uploadHandler = new UploadHandlerRaw(requestBytes);
         }
       }
 
-      sendPacket.downloadHandler = new DownloadHandlerBuffer();
+      webRequest.downloadHandler = new DownloadHandlerBuffer();
 
-      yield return sendPacket.SendWebRequest();
+      yield return webRequest.SendWebRequest();
       
-      if (HttpErrors.Contains(sendPacket.result))
+      if (HttpErrors.Contains(webRequest.result))
       {
         onDone?.Invoke(new()
         {
-          Code = sendPacket.responseCode,
+          Code = webRequest.responseCode,
           Error = true,
-          Message = sendPacket.error,
+          Message = webRequest.error,
         });
       }
       else
       {
         onDone?.Invoke(new()
         {
-          Code = sendPacket.responseCode,
+          Code = webRequest.responseCode,
           Error = false,
           Message = "",
-          Data = sendPacket.downloadHandler.text,
+          Data = webRequest.downloadHandler.text,
         });
       }
     }
