@@ -21,7 +21,7 @@ public class FixCameraRatioUtil : MonoBehaviour
     }
 
     float targetRatio = (cameraRatio.x / cameraRatio.y);
-    float screenRatio = (float)Screen.width / (float)Screen.height / targetRatio;
+    float screenRatio = (float)Screen.width / Screen.height / targetRatio;
     var camera = GetComponent<Camera>();
     if (screenRatio < 1)
     {
@@ -81,11 +81,11 @@ public class FixCameraRatioUtil : MonoBehaviour
 
     if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
     {
-      settingSavedScale = ES3.Load<int>("k.screen.scale.resolution", 4);
+      settingSavedScale = ES3.Load<int>("k.screen.scale.resolution", (int)DisplayManager.ResolutionScale.Ratio_16_9);
     }
     else
     {
-      settingSavedScale = ES3.Load<int>("k.screen.scale.resolution", 0);
+      settingSavedScale = ES3.Load<int>("k.screen.scale.resolution", (int)DisplayManager.ResolutionScale.Default_1920x1080);
     }
 
     savedScale = (DisplayManager.ResolutionScale)settingSavedScale;

@@ -66,11 +66,11 @@ public class SettingPanel : MonoBehaviour
 
         // Drop dele set
         ResolutionDropDown.SetOptions(new List<UISelect.Option> {
-            new UISelect.Option{Value=0, Label="Mặc định"},
-            new UISelect.Option{Value=1, Label="4:3"},
-            new UISelect.Option{Value=2, Label="3:2"},
-            new UISelect.Option{Value=4, Label="16:9"},
-            new UISelect.Option{Value=3, Label="16:10"},
+            new UISelect.Option{Value=(int)DisplayManager.ResolutionScale.Default_1920x1080, Label="Mặc định"},
+            new UISelect.Option{Value=(int)DisplayManager.ResolutionScale.Ratio_4_3, Label="4:3"},
+            new UISelect.Option{Value=(int)DisplayManager.ResolutionScale.Ratio_3_2, Label="3:2"},
+            new UISelect.Option{Value=(int)DisplayManager.ResolutionScale.Ratio_16_9, Label="16:9"},
+            new UISelect.Option{Value=(int)DisplayManager.ResolutionScale.Ratio_16_10, Label="16:10"},
         });
 
         if (inPopup) {

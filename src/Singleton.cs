@@ -7,7 +7,7 @@ public abstract class Singleton<T> : MonoBehaviour where T : Singleton<T>
     {
         // The first instance to wake stays registered. Later copies are not destroyed, only
         // ignored.
-        if ((Object)Instance != (Object)null)
+        if (Instance != null)
             return;
         Instance = (T)this;
     }
