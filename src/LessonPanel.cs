@@ -69,7 +69,7 @@ public class LessonPanel : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        UserPermission state = Singleton<AppManager>.Instance.GetUserPermission();
+        UserPermission permission = Singleton<AppManager>.Instance.GetUserPermission();
         RoleOption option = Singleton<AppManager>.Instance.GetUserRole().GetOptional();
 
         // Duyệt qua danh sách bài học và tạo Prefab mới
@@ -84,7 +84,7 @@ public class LessonPanel : MonoBehaviour
                 // 0 is locked, 1 open, 2 done, 3 private.
                 lesson.state = File.Exists(lesson.ZipPath) ? 1 : 0;
             } else {
-                if (state == UserPermission.STUDENT) {
+                if (permission == UserPermission.STUDENT) {
                     if (lesson.is_public == 0) {
                         // => Lock
                         lesson.state = 3;
@@ -92,14 +92,14 @@ public class LessonPanel : MonoBehaviour
                         lesson.state = IsLessonCompleted(lesson.id) ? 2 : 1;
                         //don't lock
                     }
-                } else if (state == UserPermission.TEACHER || state == UserPermission.SCHOOL_MANAGER) {
+                } else if (permission == UserPermission.TEACHER || permission == UserPermission.SCHOOL_MANAGER) {
                     if (lesson.is_public == 0) {
                         // => Lock
                         lesson.state = 3;
                     } else {
                         lesson.state = IsLessonCompleted(lesson.id) ? 2 : 1;
                     }
-                } else if (state == UserPermission.CUSTOM) {
+                } else if (permission == UserPermission.CUSTOM) {
                     // A custom role may open a whole grade, or single lessons within it. Anything
                     // else is state 0.
                     if (option.IsGradeAvailble(gradeId)) {
@@ -157,9 +157,9 @@ public class LessonPanel : MonoBehaviour
             }
 
             // Event click
-            Button btnCase = lessonItem.transform.Find("LessonButton").GetComponent<Button>();
-            if (btnCase != null) {
-                btnCase.onClick.AddListener(() => OnLessonClick(ConvertToLesson(lesson, indexCopy)));
+            Button btnLesson = lessonItem.transform.Find("LessonButton").GetComponent<Button>();
+            if (btnLesson != null) {
+                btnLesson.onClick.AddListener(() => OnLessonClick(ConvertToLesson(lesson, indexCopy)));
             }
         }
     }

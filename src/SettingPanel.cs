@@ -153,15 +153,15 @@ public class SettingPanel : MonoBehaviour
             yield break;
         }
 
-        var accountLoader = new HttpUtil.RequestWaiter<HttpResponse<ContactInfo>>("/contact", null);
+        var contactLoader = new HttpUtil.RequestWaiter<HttpResponse<ContactInfo>>("/contact", null);
 
-        yield return accountLoader;
+        yield return contactLoader;
 
-        if (accountLoader.Result.Error) {
+        if (contactLoader.Result.Error) {
             yield break;
         }
 
-        HttpResponse<ContactInfo> response = accountLoader.ResponseData;
+        HttpResponse<ContactInfo> response = contactLoader.ResponseData;
 
         if (response.code != 0) {
             yield break;

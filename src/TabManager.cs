@@ -268,7 +268,7 @@ public class TabManager : MonoBehaviour
         }
 
         currentIndex = index;
-        var input = GetCurrentTabName();
+        var tabName = GetCurrentTabName();
         // When the search box held text, clearing it triggers OnInputChanged, which reloads the
         // panel. The explicit load below therefore runs only when the box was already blank.
         bool searchWasBlank = string.IsNullOrEmpty(searchInput.text);
@@ -276,7 +276,7 @@ public class TabManager : MonoBehaviour
         {
             searchInput.text = "";
         }
-        switch (input)
+        switch (tabName)
         {
             case "lesson":
                 gradeDropdown.gameObject.SetActive(true);

@@ -18,20 +18,20 @@ public class WELVARIOUserRepository : GenericRepository<WELVARIOUser>, IReposito
         }
     }
 
-    public WELVARIOUser AddUser(WELVARIOUser obj)
+    public WELVARIOUser AddUser(WELVARIOUser user)
     {
-        WELVARIOUser existingUser = FindOneByEmail(obj.email);
+        WELVARIOUser existingUser = FindOneByEmail(user.email);
 
         if (existingUser == null)
         {
-            Insert(obj);
-            return obj;
+            Insert(user);
+            return user;
         }
         else
         {
-            obj.lessons = existingUser.lessons;
-            Update(obj);
-            return obj;
+            user.lessons = existingUser.lessons;
+            Update(user);
+            return user;
         }
     }
 

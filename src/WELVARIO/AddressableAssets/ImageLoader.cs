@@ -111,14 +111,14 @@ namespace WELVARIO.AddressableAssets
         /// Same contract as AudioClipLoader.Load: handle is left untouched for an unset reference,
         /// and null is passed on failure.
         /// </summary>
-        public static void LoadSprite(AssetReferenceT<UnityEngine.Sprite> soundRef, ref AsyncOperationHandle<UnityEngine.Sprite> handle, Action<UnityEngine.Sprite> onLoaded)
+        public static void LoadSprite(AssetReferenceT<UnityEngine.Sprite> spriteRef, ref AsyncOperationHandle<UnityEngine.Sprite> handle, Action<UnityEngine.Sprite> onLoaded)
         {
-            if (soundRef == null || !soundRef.RuntimeKeyIsValid())
+            if (spriteRef == null || !spriteRef.RuntimeKeyIsValid())
             {
                 return;
             }
 
-            handle = soundRef.LoadAssetAsync<UnityEngine.Sprite>();
+            handle = spriteRef.LoadAssetAsync<UnityEngine.Sprite>();
             handle.Completed += h => onLoaded?.Invoke(h.Status == AsyncOperationStatus.Succeeded ? h.Result : null);
         }
     }
