@@ -34,12 +34,12 @@ public class AudioManager : Singleton<AudioManager>
         _audioChanels = new Dictionary<int, AudioSource>();
         // Both switches default to on (1) when nothing has been saved yet, and any nonzero stored
         // value counts as enabled.
-        _isActionEnabled = PlayerPrefs.GetInt("k.sound.action", 1) != 0;
-        _isBackgroundEnabled = PlayerPrefs.GetInt("k.sound.background", 1) != 0;
-        backgroundPlayer.volume = PlayerPrefs.GetFloat("k.sound.background.volume", 1f);
+        _isActionEnabled = PlayerPrefs.GetInt(AppConstants.KeySoundAction, 1) != 0;
+        _isBackgroundEnabled = PlayerPrefs.GetInt(AppConstants.KeySoundBackground, 1) != 0;
+        backgroundPlayer.volume = PlayerPrefs.GetFloat(AppConstants.KeySoundBackgroundVolume, 1f);
         // The intro player shares the background volume key, so a single slider drives both
         // sources.
-        introPlayer.volume = PlayerPrefs.GetFloat("k.sound.background.volume", 1f);
+        introPlayer.volume = PlayerPrefs.GetFloat(AppConstants.KeySoundBackgroundVolume, 1f);
         // The shuffle runs once at startup, so the asset-ref playlist is played in a fixed random
         // order that cycles through every clip before any repeats.
         bgSoundRefs.ShuffleInPlace();
@@ -288,7 +288,7 @@ public class AudioManager : Singleton<AudioManager>
         introPlayer.volume = volume;
         if (save)
         {
-            PlayerPrefs.SetFloat("k.sound.background.volume", volume);
+            PlayerPrefs.SetFloat(AppConstants.KeySoundBackgroundVolume, volume);
         }
     }
 
@@ -296,7 +296,7 @@ public class AudioManager : Singleton<AudioManager>
     {
         if (backgroundPlayer)
         {
-            float volume = PlayerPrefs.GetFloat("k.sound.background.volume", 1f);
+            float volume = PlayerPrefs.GetFloat(AppConstants.KeySoundBackgroundVolume, 1f);
             backgroundPlayer.volume = volume;
             backgroundPlayer.mute = !(volume > 0f);
             introPlayer.volume = volume;
@@ -316,7 +316,7 @@ public class AudioManager : Singleton<AudioManager>
     public void SetBackgroundEnabled(bool enabled)
     {
         _isBackgroundEnabled = enabled;
-        PlayerPrefs.SetInt("k.sound.background", enabled ? 1 : 0);
+        PlayerPrefs.SetInt(AppConstants.KeySoundBackground, enabled ? 1 : 0);
     }
 
     public bool IsActionEnabled()
@@ -327,7 +327,7 @@ public class AudioManager : Singleton<AudioManager>
     public void SetActionEnabled(bool enabled)
     {
         _isActionEnabled = enabled;
-        PlayerPrefs.SetInt("k.sound.action", enabled ? 1 : 0);
+        PlayerPrefs.SetInt(AppConstants.KeySoundAction, enabled ? 1 : 0);
     }
 
     public void TurnVolumeMusicChannel(int index, bool on)

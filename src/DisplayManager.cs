@@ -16,9 +16,9 @@ public class DisplayManager : Singleton<DisplayManager>
         // Mobile builds default to the 16:9 scale, and other platforms default to the fixed
         // 1920x1080 setting.
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android) {
-            scale = ES3.Load("k.screen.scale.resolution", (int)ResolutionScale.Ratio_16_9);
+            scale = ES3.Load(AppConstants.KeySceenScaleResolution, (int)ResolutionScale.Ratio_16_9);
         } else {
-            scale = ES3.Load("k.screen.scale.resolution", (int)ResolutionScale.Default_1920x1080);
+            scale = ES3.Load(AppConstants.KeySceenScaleResolution, (int)ResolutionScale.Default_1920x1080);
         }
         return scale;
     }
@@ -46,7 +46,7 @@ public class DisplayManager : Singleton<DisplayManager>
         Screen.SetResolution(width, height, fullScreen);
         // Whatever value was passed is saved, even one outside the enum, and it will be reapplied
         // as 1920x1080.
-        ES3.Save<int>("k.screen.scale.resolution", scale);
+        ES3.Save<int>(AppConstants.KeySceenScaleResolution, scale);
     }
 
     public void LoadScreenScale() {

@@ -81,11 +81,11 @@ public class FixCameraRatioUtil : MonoBehaviour
 
     if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
     {
-      settingSavedScale = ES3.Load<int>("k.screen.scale.resolution", (int)DisplayManager.ResolutionScale.Ratio_16_9);
+      settingSavedScale = ES3.Load<int>(AppConstants.KeySceenScaleResolution, (int)DisplayManager.ResolutionScale.Ratio_16_9);
     }
     else
     {
-      settingSavedScale = ES3.Load<int>("k.screen.scale.resolution", (int)DisplayManager.ResolutionScale.Default_1920x1080);
+      settingSavedScale = ES3.Load<int>(AppConstants.KeySceenScaleResolution, (int)DisplayManager.ResolutionScale.Default_1920x1080);
     }
 
     savedScale = (DisplayManager.ResolutionScale)settingSavedScale;

@@ -93,9 +93,9 @@ public class SettingPanel : MonoBehaviour
     public void OnSignOutButtonClicked(bool ok) {
         if (!ok) { return; }
         // xóa phiên đăng nhập
-        PlayerPrefs.SetInt("k.login.save", 0);
-        PlayerPrefs.SetString("k.login.save.email", "");
-        PlayerPrefs.SetString("k.login.save.pwd", "");
+        PlayerPrefs.SetInt(AppConstants.KeySaveLogin, 0);
+        PlayerPrefs.SetString(AppConstants.KeySaveLoginEmail, "");
+        PlayerPrefs.SetString(AppConstants.KeySaveLoginPwd, "");
         SceneManager.LoadScene("SignInScene");
     }
 
@@ -106,8 +106,8 @@ public class SettingPanel : MonoBehaviour
         FileUtil.DeleteDirectory(AppConstants.ExtractDir, true);
 
         // delete version of all lesson zip downloaded
-        ES3.DeleteKey("s3.asset.audio.version");
-        ES3.DeleteKey("s3.asset.background.version");
+        ES3.DeleteKey(AppConstants.S3AssetAudioVersion);
+        ES3.DeleteKey(AppConstants.S3AssetBackgroundVersion);
 
         Singleton<DialogManager>.Instance.ShowAlert("Xóa những bài học đã tải thành công.", null);
     }
@@ -123,7 +123,7 @@ public class SettingPanel : MonoBehaviour
 
         int option = ResolutionDropDown.GetValue<int>();
         // Save the screen scale option:
-        ES3.Save<int>("k.screen.scale.resolution", option);
+        ES3.Save<int>(AppConstants.KeySceenScaleResolution, option);
 
         // Update resolution scale.
         Camera camera = Camera.main;

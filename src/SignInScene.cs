@@ -22,12 +22,12 @@ public class SignInScene : MonoBehaviour
 
     void Start()
     {
-        var isSaved = PlayerPrefs.GetInt("k.login.save", 0) != 0;
+        var isSaved = PlayerPrefs.GetInt(AppConstants.KeySaveLogin, 0) != 0;
         chkRememberMe.SetChecked(isSaved);
         if (isSaved)
         {
-            inputEmail.text = PlayerPrefs.GetString("k.login.save.email", "");
-            inputPassword.text = PlayerPrefs.GetString("k.login.save.pwd", "");
+            inputEmail.text = PlayerPrefs.GetString(AppConstants.KeySaveLoginEmail, "");
+            inputPassword.text = PlayerPrefs.GetString(AppConstants.KeySaveLoginPwd, "");
         }
 
         Invoke(nameof(ShowWelcomeAlert), .5f);
@@ -50,12 +50,12 @@ public class SignInScene : MonoBehaviour
             yield break;
         }
 
-        if (!responseData.data.repeat && PlayerPrefs.GetInt("k.notify.last") >= responseData.data.id)
+        if (!responseData.data.repeat && PlayerPrefs.GetInt(AppConstants.KeyLastNotify) >= responseData.data.id)
         {
             yield break;
         }
 
-        PlayerPrefs.SetInt("k.notify.last", responseData.data.id);
+        PlayerPrefs.SetInt(AppConstants.KeyLastNotify, responseData.data.id);
         DialogManager.Instance.ShowAlert(responseData.data.content);
         AudioManager.Instance.PlayTapSound();
     }
@@ -120,9 +120,9 @@ public class SignInScene : MonoBehaviour
     void SaveLogin(string email, string password, bool isTrial)
     {
         var isSave = chkRememberMe.IsChecked && !isTrial;
-        PlayerPrefs.SetInt("k.login.save", isSave ? 1 : 0);
-        PlayerPrefs.SetString("k.login.save.email", isSave ? email : "");
-        PlayerPrefs.SetString("k.login.save.pwd", "");
+        PlayerPrefs.SetInt(AppConstants.KeySaveLogin, isSave ? 1 : 0);
+        PlayerPrefs.SetString(AppConstants.KeySaveLoginEmail, isSave ? email : "");
+        PlayerPrefs.SetString(AppConstants.KeySaveLoginPwd, "");
     }
     
     IEnumerator SendLogin(string email, string password, bool isTrial)
@@ -191,7 +191,7 @@ public class SignInScene : MonoBehaviour
 
     public void OnCompeleted(WELVARIOUser welvarioUser, UserLoad userLoad)
     {
-        ES3.Save("s3.last_school_level", FindSchoolLevel(welvarioUser));
+        ES3.Save(AppConstants.S3LastSchoolLevel, FindSchoolLevel(welvarioUser));
         StartCoroutine(LoadAssets(userLoad));
     }
 

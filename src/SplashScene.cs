@@ -150,7 +150,7 @@ public class SplashScene : MonoBehaviour
                 platform = updateLoad.ios;
                 break;
         }
-        if (platform == null || platform.version == "3.0")
+        if (platform == null || platform.version == AppConstants.AppVersion)
         {
             StartSyncAppData();
             yield break;
@@ -512,25 +512,25 @@ public class SplashScene : MonoBehaviour
         if (waiter.Result.Error) yield break;
         var response = waiter.ResponseData;
         if (response.setting == null) yield break;
-        if (!StringUtil.IsNullOrEmpty(response.setting.background_app) && ES3.Load("s3.asset.background.version", "0") != response.setting.background_version)
+        if (!StringUtil.IsNullOrEmpty(response.setting.background_app) && ES3.Load(AppConstants.S3AssetBackgroundVersion, "0") != response.setting.background_version)
         {
             _assetControls.Add(new UpdateAsset
             {
                 Url = response.setting.background_app,
                 Version = response.setting.background_version,
-                AssetKey = "s3.asset.background.version",
+                AssetKey = AppConstants.S3AssetBackgroundVersion,
                 Size = response.setting.background_app_size
             });
             _totalBytes += response.setting.background_app_size;
         }
 
-        if (!StringUtil.IsNullOrEmpty(response.setting.music_app) && ES3.Load("s3.asset.audio.version", "0") != response.setting.music_version)
+        if (!StringUtil.IsNullOrEmpty(response.setting.music_app) && ES3.Load(AppConstants.S3AssetAudioVersion, "0") != response.setting.music_version)
         {
             _assetControls.Add(new UpdateAsset
             {
                 Url = response.setting.music_app,
                 Version = response.setting.music_version,
-                AssetKey = "s3.asset.audio.version",
+                AssetKey = AppConstants.S3AssetAudioVersion,
                 Size = response.setting.music_app_size
             });
             _totalBytes += response.setting.music_app_size;
@@ -709,7 +709,7 @@ public class SplashScene : MonoBehaviour
         if (_assetControls.Count == 0) yield break;
         foreach (var item in _assetControls)
         {
-            yield return DownloadAndUnpackAssetControl(item, item.AssetKey == "s3.asset.audio.version" ? "Audio" : "BG");
+            yield return DownloadAndUnpackAssetControl(item, item.AssetKey == AppConstants.S3AssetAudioVersion ? "Audio" : "BG");
         }
     }
 

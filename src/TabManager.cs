@@ -169,9 +169,9 @@ public class TabManager : MonoBehaviour
         
         // "-2" is the "nothing saved" sentinel. The saved value is used only when it differs from
         // that.
-        if (Singleton<AppManager>.Instance.isOfflineMode &&  ES3.Load("s3.last_school_level", "-2") != "-2")
+        if (Singleton<AppManager>.Instance.isOfflineMode &&  ES3.Load(AppConstants.S3LastSchoolLevel, "-2") != "-2")
         {
-            present_school_level_id = ES3.Load("s3.last_school_level", "-2");
+            present_school_level_id = ES3.Load(AppConstants.S3LastSchoolLevel, "-2");
         }
 
         // A level that is not a plain integer, such as a null or a list of ids, counts as -1 (all
