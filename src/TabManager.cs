@@ -100,7 +100,7 @@ public class TabManager : MonoBehaviour
     /// </summary>
     private void LoadCachedLessons()
     {
-        _cachedLessons = global::LessonRepository.Instance.FindAll().Select(x => new LessonItem
+        _cachedLessons = LessonRepository.Instance.FindAll().Select(x => new LessonItem
         {
             background_audio = string.Empty,
             background_image = string.Empty,
@@ -117,7 +117,7 @@ public class TabManager : MonoBehaviour
     /// </summary>
     private void FilterAvailableGrades()
     {
-        var grades = global::GradeRepository.Instance.FindAll();
+        var grades = GradeRepository.Instance.FindAll();
         if (Singleton<AppManager>.Instance.GetUserPermission() != UserPermission.ROOT)
         {
             grades = grades.FindAll(x => x.visible);
@@ -150,7 +150,7 @@ public class TabManager : MonoBehaviour
     private void FilterAvailableThematics()
     {
         var user = Singleton<AppManager>.Instance.GetUser();
-        var grade = user != null ? global::GradeRepository.Instance.FindOneById(user.grade_id) : null;
+        var grade = user != null ? GradeRepository.Instance.FindOneById(user.grade_id) : null;
         var present_school_level_id = grade != null ? grade.id_school_levels : "-1";
         var mapper = new Dictionary<int, int>
         {
@@ -176,7 +176,7 @@ public class TabManager : MonoBehaviour
 
         // A level that is not a plain integer, such as a null or a list of ids, counts as -1 (all
         // levels), as for a user with no grade.
-        availableThematics = global::ThematicRepository.Instance.FindBySchoolLevel(
+        availableThematics = ThematicRepository.Instance.FindBySchoolLevel(
             int.TryParse(present_school_level_id, out var schoolLevelId) ? schoolLevelId : -1);
     }
 
