@@ -321,68 +321,68 @@ public class QuizPanel : MonoBehaviour
                 break;
             case GameType.FIND_THE_FINAL_PICTURE:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.FindPicture.FindPictureGame>();
-                    find.StartGame();
+                    var game = _gameObject.GetComponent<WELVARIO.FindPicture.FindPictureGame>();
+                    game.StartGame();
                 }
                 break;
             case GameType.FIND_COLUM_ANSWER:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.FindColumnAnswer.FindColumnAnswerGame>();
-                    find.RestartGame();
+                    var game = _gameObject.GetComponent<WELVARIO.FindColumnAnswer.FindColumnAnswerGame>();
+                    game.RestartGame();
                 }
                 break;
             case GameType.TOUCH_THE_CAR:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.TouchTheCar.TouchTheCarGame>();
-                    find.StartView();
+                    var game = _gameObject.GetComponent<WELVARIO.TouchTheCar.TouchTheCarGame>();
+                    game.StartView();
                 }
                 break;
             case GameType.TNDS:
                 {
-                    var find = _gameObject.GetComponent<TNDSGame>();
-                    find.InitGame();
+                    var game = _gameObject.GetComponent<TNDSGame>();
+                    game.InitGame();
                 }
                 break;
             case GameType.TNKS:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.TNKS.TNKSGame>();
-                    find.InitGame();
+                    var game = _gameObject.GetComponent<WELVARIO.TNKS.TNKSGame>();
+                    game.InitGame();
                 }
                 break;
             case GameType.QUIZ_KS:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.QuizKS.QuizKSGame>();
-                    find.InitGame();
+                    var game = _gameObject.GetComponent<WELVARIO.QuizKS.QuizKSGame>();
+                    game.InitGame();
                 }
                 break;
             case GameType.QUIZ_MN:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.QuizMN.QuizMNGame>();
-                    find.InitGame(true);
+                    var game = _gameObject.GetComponent<WELVARIO.QuizMN.QuizMNGame>();
+                    game.InitGame(true);
                 }
                 break;
             case GameType.QUIZ_MUSIC:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.QuizMusic.QuizMusic>();
-                    find.InitGame(true);
+                    var game = _gameObject.GetComponent<WELVARIO.QuizMusic.QuizMusic>();
+                    game.InitGame(true);
                 }
                 break;
             case GameType.WHEEL_FORTUNE:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.Fortune.FortuneWheelGame>();
-                    find.StartView();
+                    var game = _gameObject.GetComponent<WELVARIO.Fortune.FortuneWheelGame>();
+                    game.StartView();
                 }
                 break;
             case GameType.TOUCH_THE_SHAPE:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.TouchTheShape.TouchTheShapeGame>();
-                    find.StartView();
+                    var game = _gameObject.GetComponent<WELVARIO.TouchTheShape.TouchTheShapeGame>();
+                    game.StartView();
                 }
                 break;
             case GameType.TOUCH_THE_CHILD:
                 {
-                    var find = _gameObject.GetComponent<WELVARIO.TouchTheChild.TouchTheChildGame>();
-                    find.StartView();
+                    var game = _gameObject.GetComponent<WELVARIO.TouchTheChild.TouchTheChildGame>();
+                    game.StartView();
                 }
                 break;
             default:
