@@ -195,20 +195,20 @@ public class TouchAndVote : MonoBehaviour
         textQuestion.text = question.question;
 
         // Set up answer options in the UI based on question.wrong and question.answer
-        List<string> indexs = new();
+        List<string> answers = new();
         if (question.wrong != null)
         {
-            indexs.AddRange(question.wrong);
+            answers.AddRange(question.wrong);
         }
 
         if (!string.IsNullOrEmpty(question.answer))
         {
-            indexs.Add(question.answer);
+            answers.Add(question.answer);
         }
 
-        indexs.ShuffleInPlace();
+        answers.ShuffleInPlace();
 
-        int answerIndex = indexs.IndexOf(question.answer);
+        int answerIndex = answers.IndexOf(question.answer);
 
         var layout = imageAnswers.GetComponent<LayoutGroup>();
 
@@ -218,10 +218,10 @@ public class TouchAndVote : MonoBehaviour
             LayoutRebuilder.ForceRebuildLayoutImmediate(imageAnswers.GetComponent<RectTransform>());
         }
 
-        for (int i = 0; i < indexs.Count; i++)
+        for (int i = 0; i < answers.Count; i++)
         {
             var item = GetAnswerItem();
-            item.GetComponent<TouchAndVoteAnswer>().Create(indexs[i], colorButton);
+            item.GetComponent<TouchAndVoteAnswer>().Create(answers[i], colorButton);
             item.GetComponent<TouchAndVoteAnswer>().SetIndex(i);
             item.transform.SetParent(imageAnswers.transform, false);
 
