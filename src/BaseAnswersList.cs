@@ -51,14 +51,14 @@ public class BaseAnswersList<TItem, TData> : MonoBehaviour where TItem : BaseAns
                 return pItem;
             }
         }
-        TItem pItem1 = Instantiate(prefabItem, attachment.transform);
-        pItem1.Dirty = true;
-        pItem1.Index = index;
-        SetDataItem(pData, pItem1);
-        ShowNewItem(pItem1);
-        pItem1.onDataAction = onDataAction;
-        Items.Add(pItem1);
-        return pItem1;
+        TItem newItem = Instantiate(prefabItem, attachment.transform);
+        newItem.Dirty = true;
+        newItem.Index = index;
+        SetDataItem(pData, newItem);
+        ShowNewItem(newItem);
+        newItem.onDataAction = onDataAction;
+        Items.Add(newItem);
+        return newItem;
     }
     public virtual void SetDataItem(TData pData, TItem pItem)
     {
