@@ -61,12 +61,12 @@ namespace WELVARIO.Fortune
         private void Awake()
         {
             var indexButton = 0;
-            foreach (Button buttonTube in tabChooses)
+            foreach (Button tabButton in tabChooses)
             {
                 // Copied into a local so each listener captures its own index rather than the
                 // shared loop counter.
                 int tabIndex = indexButton;
-                buttonTube.onClick.AddListener(() =>
+                tabButton.onClick.AddListener(() =>
                 {
                     // Tab index 0 means one team, index n means n+1 teams.
                     ChooseUserCount(tabIndex);
@@ -286,7 +286,7 @@ namespace WELVARIO.Fortune
                 // Each letter animates 0.1 s after the one before it, so they reveal in a wave.
                 var seq = DOTween.Sequence();
                 var item = items[i];
-                item.transform.transform.localScale = Vector3.one;
+                item.transform.localScale = Vector3.one;
                 seq.AppendInterval(i * 0.1f);
                 seq.Append(item.transform.DOScale(1.25f, 0.25f));
                 seq.AppendCallback(() =>
@@ -464,7 +464,7 @@ namespace WELVARIO.Fortune
             {
                 var seq = DOTween.Sequence();
                 var item = items[i];
-                item.transform.transform.localScale = Vector3.one;
+                item.transform.localScale = Vector3.one;
                 seq.AppendInterval(i * 0.1f);
                 seq.Append(item.transform.DOScale(1.25f, 0.25f));
                 seq.AppendCallback(() =>
