@@ -24,11 +24,11 @@ namespace WELVARIO.FindColumnAnswer
 
             var charInfos = new List<CharInfo>();
             var correctAnswer = Array.Find(data.answers, x => x.isCorrect);
-            var answerSettings = StringExtensions.ClearWhiteSpace(correctAnswer.answer);
+            var letters = StringExtensions.ClearWhiteSpace(correctAnswer.answer);
 
-            for (int i = 0; i < answerSettings.Length; i++)
+            for (int i = 0; i < letters.Length; i++)
             {
-                charInfos.Add(new CharInfo() { value = answerSettings.Substring(i, 1), mainChar = i == correctAnswer.indexMainChar });
+                charInfos.Add(new CharInfo() { value = letters.Substring(i, 1), mainChar = i == correctAnswer.indexMainChar });
             }
 
             row.SetData(index, charInfos, charInfo => onClick?.Invoke(data));  //tách từ form đáp án

@@ -31,7 +31,7 @@ namespace WELVARIO.FindPicture
                         // The container must have a CanvasGroup.
                         items[i].container.GetComponent<CanvasGroup>().alpha = 0;
                         var sPosX = 0;
-                        var sequence = DG.Tweening.DOTween.Sequence();
+                        var sequence = DOTween.Sequence();
                         sequence.AppendInterval(0.1f * n);
                         sequence.Append(items[i].container.GetComponent<CanvasGroup>().DOFade(1, 0.5f).From(0));
                         sequence.Join(items[i].container.transform.DOLocalMoveX(sPosX, 0.5f).SetEase(curve));
