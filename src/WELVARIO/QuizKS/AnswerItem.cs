@@ -112,9 +112,9 @@ namespace WELVARIO.QuizKS
             StartCoroutine(ChooseDelay());
         }
 
-        public void SetColor(Color gradient)
+        public void SetColor(Color color)
         {
-            targetColor.color = gradient;
+            targetColor.color = color;
         }
 
         public IEnumerator ChooseDelay()

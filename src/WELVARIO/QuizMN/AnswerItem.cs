@@ -114,9 +114,9 @@ namespace WELVARIO.QuizMN
             StartCoroutine(ChooseDelay());
         }
 
-        public void SetColor(Color gradient)
+        public void SetColor(Color color)
         {
-            targetColor.color = gradient;
+            targetColor.color = color;
         }
 
         public IEnumerator ChooseDelay()

@@ -123,9 +123,9 @@ namespace WELVARIO.TNDS
         /// Text colour follows the background: the fixed blue tint only on the default colour,
         /// white on right or wrong.
         /// </summary>
-        public void SetColor(Color gradient)
+        public void SetColor(Color color)
         {
-            if (gradient == defaultColor)
+            if (color == defaultColor)
             {
                 contentLabel.color = new Color(0.28f, 0.55f, 0.69f);
             }
@@ -134,7 +134,7 @@ namespace WELVARIO.TNDS
                 contentLabel.color = Color.white;
             }
 
-            targetColor.color = gradient;
+            targetColor.color = color;
         }
 
         /// <summary>
