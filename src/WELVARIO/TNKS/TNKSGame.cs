@@ -80,8 +80,8 @@ namespace WELVARIO.TNKS
 
         private void OnEnable()
         {
-            // GetRandom on an empty list depends on that helper; sounds may not be loaded yet when
-            // the screen is first enabled.
+            // GetRandom on an empty list depends on that helper; the list is empty when no sound
+            // has loaded.
             image.color = frameBG.GetRandom();
             if (Singleton<AudioManager>.Instance)
             {
@@ -385,12 +385,12 @@ namespace WELVARIO.TNKS
                     boxFinal.SetActive(true);
 
                     // Chuyển sang List để dễ dàng sắp xếp và lọc
-                    var newArray = new List<Gate>(_countChoosed);
+                    var sortedGates = new List<Gate>(_countChoosed);
 
                     // Sắp xếp theo countChoose giảm dần
-                    newArray.Sort((a, b) => b.countChoose.CompareTo(a.countChoose));
+                    sortedGates.Sort((a, b) => b.countChoose.CompareTo(a.countChoose));
                      // Lấy giá trị cao nhất
-                    contentFinalLabel.text = container.Finals[newArray[_curentPageFinal].indexGate];
+                    contentFinalLabel.text = container.Finals[sortedGates[_curentPageFinal].indexGate];
                     var arrBullet = new string[]
                     {
                         "A"
@@ -402,22 +402,22 @@ namespace WELVARIO.TNKS
                     percentLabel.text = "";
                     countChooseLabel.text = "";
                     // Labels are filled after short delays so they appear one after another.
-                    StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = newArray[_curentPageFinal].countChoose.ToString(); }));
-                    answerTypeLabel.text = "Đáp Án: " + arrBullet[newArray[_curentPageFinal].indexGate];
+                    StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = sortedGates[_curentPageFinal].countChoose.ToString(); }));
+                    answerTypeLabel.text = "Đáp Án: " + arrBullet[sortedGates[_curentPageFinal].indexGate];
                     // Percentage is truncated, e.g. 3 of 7 picks gives 42%; zero answers shows 0%.
-                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)newArray[_curentPageFinal].countChoose / (float)_totalAnswerCount) * 100)).ToString()) + "%"; }));
+                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)sortedGates[_curentPageFinal].countChoose / _totalAnswerCount) * 100)).ToString()) + "%"; }));
                 }
                 else
                 {
                     // The order is sorted again here, so pages rely on the counts staying
                     // unchanged.
-                    var newArray = new List<Gate>(_countChoosed);
-                    newArray.Sort((a, b) => b.countChoose.CompareTo(a.countChoose));
+                    var sortedGates = new List<Gate>(_countChoosed);
+                    sortedGates.Sort((a, b) => b.countChoose.CompareTo(a.countChoose));
                     _curentPageFinal++;
                     // Leaves when result texts run out or the next option's text is empty, so
                     // options without text are never shown.
                     if (_curentPageFinal >= container.Finals.Length ||
-                        (_curentPageFinal < newArray.Count && string.IsNullOrEmpty(container.Finals[newArray[_curentPageFinal].indexGate])))
+                        (_curentPageFinal < sortedGates.Count && string.IsNullOrEmpty(container.Finals[sortedGates[_curentPageFinal].indexGate])))
                     {
                         NextPart();
                         return;
@@ -437,7 +437,7 @@ namespace WELVARIO.TNKS
 
                     // If the page after this one would end the quiz, the skip button is locked for
                     // two seconds and then reads next.
-                    if ((_curentPageFinal + 1) < newArray.Count && string.IsNullOrEmpty(container.Finals[newArray[_curentPageFinal + 1].indexGate]))
+                    if ((_curentPageFinal + 1) < sortedGates.Count && string.IsNullOrEmpty(container.Finals[sortedGates[_curentPageFinal + 1].indexGate]))
                     {
                         btnSkipColor.color = endColor;
                         btnSkipColor.GetComponentInChildren<Button>().enabled = false;
@@ -449,7 +449,7 @@ namespace WELVARIO.TNKS
                         }));
                     }
 
-                    contentFinalLabel.text = container.Finals[newArray[_curentPageFinal].indexGate];
+                    contentFinalLabel.text = container.Finals[sortedGates[_curentPageFinal].indexGate];
                     var arrBullet = new string[]
                     {
                         "A"
@@ -461,10 +461,10 @@ namespace WELVARIO.TNKS
                     percentLabel.text = "";
                     countChooseLabel.text = "";
                     // The delayed labels keep this page's entry, whatever page is shown by then.
-                    var page = newArray[_curentPageFinal];
+                    var page = sortedGates[_curentPageFinal];
                     StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = page.countChoose.ToString(); }));
-                    answerTypeLabel.text = "Đáp Án: " + arrBullet[newArray[_curentPageFinal].indexGate];
-                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)page.countChoose / (float)_totalAnswerCount) * 100)).ToString()) + "%"; }));
+                    answerTypeLabel.text = "Đáp Án: " + arrBullet[sortedGates[_curentPageFinal].indexGate];
+                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)page.countChoose / _totalAnswerCount) * 100)).ToString()) + "%"; }));
                 }
             }
         }
