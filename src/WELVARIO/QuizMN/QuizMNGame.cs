@@ -174,18 +174,14 @@ namespace WELVARIO.QuizMN
             action?.Invoke();
         }
 
-        /// <summary>
-        /// The first call only creates the looping source and does not play it. Only calls after
-        /// that start the sound.
-        /// </summary>
         public void StartTyperSound()
         {
             if (!AudioManager.Instance.IsActionEnabled() || !_typerSound) return;
 
             if (!_sourceTyper)
             {
-                var tyLb = new GameObject();
-                _sourceTyper = tyLb.AddComponent<AudioSource>();
+                var typerObject = new GameObject();
+                _sourceTyper = typerObject.AddComponent<AudioSource>();
                 _sourceTyper.clip = _typerSound;
                 _sourceTyper.loop = true;
             }
@@ -291,10 +287,10 @@ namespace WELVARIO.QuizMN
             // Assumes exactly one item is marked correct. With none, item is null and the next
             // line throws.
             var item = boxAnswer.items.Find(x => x.Data.isCorrect == true);
-            var randomPick = item.Data;
-            if (randomPick.isCorrect)
+            var rightAnswer = item.Data;
+            if (rightAnswer.isCorrect)
             {
-                var index = Array.FindIndex<AnswerInfo>(_currentQuestion.answer, x => x.answer == randomPick.answer);
+                var index = Array.FindIndex<AnswerInfo>(_currentQuestion.answer, x => x.answer == rightAnswer.answer);
                 // Anchors the layout to the corner of the chosen answer, so its 2x growth pushes
                 // the other items away from that corner. Index 0 to 3 map to the four corners in
                 // A, B, C, D order.
@@ -315,7 +311,7 @@ namespace WELVARIO.QuizMN
                     default:
                         break;
                 }
-                boxAnswer.items.Find(x => x.Data.answer == randomPick.answer).transform
+                boxAnswer.items.Find(x => x.Data.answer == rightAnswer.answer).transform
                     .DOScale(2f, 0.5f).OnUpdate(delegate
                     {
                         layout.NeedUpdateLayout();
@@ -467,11 +463,11 @@ namespace WELVARIO.QuizMN
             layout.UpdateLayout();
             _countWrongs = 0;
 
-            var rdQuestion = container.Questions[0];
-            _currentQuestion = rdQuestion;
+            var question = container.Questions[0];
+            _currentQuestion = question;
             container.Questions.RemoveAt(0);
-            boxAnswer.SetData(rdQuestion.answer, ChooseAnswer);
-            mainQuestionLabel.text = rdQuestion.question;
+            boxAnswer.SetData(question.answer, ChooseAnswer);
+            mainQuestionLabel.text = question.question;
             PlayAudioCurentQuestion();
         }
 
@@ -515,22 +511,22 @@ namespace WELVARIO.QuizMN
 
             // Uses the first *.json file found in the current lesson folder. If the folder or the
             // file is missing, _loadedData stays null.
-            var _musicPath = new DirectoryInfo(LessonScene.Instance.GetCurrentPath());
-            if (!_musicPath.Exists)
+            var directory = new DirectoryInfo(LessonScene.Instance.GetCurrentPath());
+            if (!directory.Exists)
             {
                 Debug.Log("Thư mục câu hỏi không tồn tại.");
                 return;
             }
 
-            var _configFile = _musicPath.GetFiles("*.json").FirstOrDefault();
-            if (_configFile == null)
+            var configFile = directory.GetFiles("*.json").FirstOrDefault();
+            if (configFile == null)
             {
                 Debug.Log("Không tìm thấy file cấu hình câu hỏi.");
                 return;
             }
 
-            var _txtLoad = File.ReadAllText(_configFile.FullName);
-            _loadedData = JsonUtility.FromJson<QuestionContainerJson>(_txtLoad);
+            var json = File.ReadAllText(configFile.FullName);
+            _loadedData = JsonUtility.FromJson<QuestionContainerJson>(json);
         }
 
         public Task LoadGameAssets()
