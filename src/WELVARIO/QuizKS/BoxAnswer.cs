@@ -26,7 +26,7 @@ namespace WELVARIO.QuizKS
                 move.localPosition = new Vector3(-250, 0, 0);
                 // Each item waits 0.2 s longer than the one before, so the four slide in and fade
                 // in one after another, finishing at 0.6 s + 0.5 s = 1.1 s.
-                move.transform.DOLocalMove(Vector3.zero, 0.5f).SetEase(Ease.OutExpo).SetDelay(item.Index * 0.2f);
+                move.DOLocalMove(Vector3.zero, 0.5f).SetEase(Ease.OutExpo).SetDelay(item.Index * 0.2f);
                 DOTween.To(() => group.alpha, (x) => group.alpha = x, 1f, 0.5f).SetDelay(item.Index * 0.2f);
             }
         }

@@ -29,7 +29,7 @@ namespace WELVARIO.QuizMN
                 var pos = move.localPosition;
                 // Starts each answer 250 units to the left and slides back to where it was.
                 move.localPosition = pos + new Vector3(-250f, 0, 0);
-                move.transform.DOLocalMove(pos, 0.5f).SetEase(Ease.OutExpo)
+                move.DOLocalMove(pos, 0.5f).SetEase(Ease.OutExpo)
                     .SetDelay(answerItem.Index * 0.2f);
                 DOTween.To(() => group.alpha, (x) => group.alpha = x, 1f, 0.5f)
                     .SetDelay(answerItem.Index * 0.2f);
