@@ -89,8 +89,8 @@ namespace WELVARIO.TouchTheCar
                 {
                     if (file.Extension == ".json")
                     {
-                        string dataAitm = System.IO.File.ReadAllText(file.FullName);
-                        loadedData = JsonUtility.FromJson<QuizPlay>(dataAitm);
+                        string json = System.IO.File.ReadAllText(file.FullName);
+                        loadedData = JsonUtility.FromJson<QuizPlay>(json);
                     }
                         
                 }
@@ -615,13 +615,13 @@ namespace WELVARIO.TouchTheCar
             // than _carColorSpriteRefs.
             foreach (var assetRef in _carColorSpriteRefs)
             {
-                await LoadAssetAsync(assetRef, (handle, clip) =>
+                await LoadAssetAsync(assetRef, (handle, sprite) =>
                 {
                     _handleSprites.Add(handle);
                     
-                    if (clip != null && clip)
+                    if (sprite != null && sprite)
                     {
-                        _carColorSprites.Add(clip);
+                        _carColorSprites.Add(sprite);
                     }
                 });
             }
