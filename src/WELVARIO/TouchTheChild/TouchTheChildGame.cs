@@ -254,7 +254,6 @@ namespace WELVARIO.TouchTheChild
         /// </summary>
         private void RemovedAllIncorrect(float delay = 0)
         {
-            float d = 0;
             for (int i = 0; i < 4; i++)
             {
                 if (i == indexCorrect)
@@ -263,7 +262,7 @@ namespace WELVARIO.TouchTheChild
                 var kid = kids[i];
                 kid.GetComponent<Animator>().Play("KidShake");
                 DOTween.Sequence()
-                    .AppendInterval(delay + d)
+                    .AppendInterval(delay)
                     .Append(kid.transform.DOLocalMoveY(kid.transform.localPosition.y - 600f, 1f).SetEase(Ease.OutBack))
                     .Play();
                 delay += 0.35f;
@@ -477,9 +476,9 @@ namespace WELVARIO.TouchTheChild
 
             // Only the clips that loaded successfully are added. If none load, the random pick in
             // OnCongratulation has nothing to choose from.
-            foreach (var b in clipsConragRefs)
+            foreach (var clipRef in clipsConragRefs)
             {
-                await LoadAssetAsync(b, (handle, clip) =>
+                await LoadAssetAsync(clipRef, (handle, clip) =>
                 {
                     _handleAudioClips.Add(handle);
                     if (clip != null && clip)
