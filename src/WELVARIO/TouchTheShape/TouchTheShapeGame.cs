@@ -62,9 +62,9 @@ namespace WELVARIO.TouchTheShape
 
             if (Directory.Exists(currentFolder))
             {
-                var files = new DirectoryInfo(currentFolder);
+                var folder = new DirectoryInfo(currentFolder);
 
-                foreach (var file in files.GetFiles())
+                foreach (var file in folder.GetFiles())
                 {
                     if (file.Extension == ".json")
                     {
@@ -295,7 +295,6 @@ namespace WELVARIO.TouchTheShape
 
         private void RemovedAllIncorrect(float delay = 0)
         {
-            float delayItem = 0;
             // This always walks all four slots, even when the question had fewer than four
             // answers. Slots left over from an earlier question are animated out as well.
             for (int i = 0; i < 4; i++)
@@ -307,7 +306,7 @@ namespace WELVARIO.TouchTheShape
                 var face = shapeFaces[i];
                 shape.GetComponent<Animator>().Play("ShapeIdle");
                 DOTween.Sequence()
-                    .AppendInterval(delay + delayItem)
+                    .AppendInterval(delay)
                     .Append(icon.DOFade(0, 0.5f))
                     .Join(icon.transform.DOScale(1.5f, 0.5f).SetEase(Ease.InBack))
                     .Join(face.DOFade(0, 0.5f))
@@ -527,12 +526,12 @@ namespace WELVARIO.TouchTheShape
             }
             foreach (var faceRef in faceSpriteRefs)
             {
-                await LoadAssetAsync(faceRef, (handle, clip) =>
+                await LoadAssetAsync(faceRef, (handle, sprite) =>
                 {
                     _handleSprites.Add(handle);
-                    if (clip != null && clip)
+                    if (sprite != null && sprite)
                     {
-                        _faceSprites.Add(clip);
+                        _faceSprites.Add(sprite);
                     }
                 });
             }
