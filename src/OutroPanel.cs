@@ -23,7 +23,7 @@ public class OutroPanel : MonoBehaviour
         videoPlayer.prepareCompleted += delegate (VideoPlayer source)
         {
             AudioSource component = videoPlayer.GetComponent<AudioSource>();
-            component.mute = PlayerPrefs.GetInt("k.setting.music", 1) == 0;
+            component.mute = PlayerPrefs.GetInt(AppConstants.KeySettingMusic, 1) == 0;
             videoPlayer.Play();
             // Length is truncated to whole seconds before subtracting one, so a 10.7 s clip
             // completes after 9 s; a clip under 1 s gives a zero or negative wait, which completes
@@ -51,78 +51,70 @@ public class OutroPanel : MonoBehaviour
         }
         // The fallback clip index comes from the play's grade, while the outro file comes from the
         // lesson's own grade.
-        int? num = Singleton<StudyManager>.Instance.LessonPlay?.grade_id;
-        int grade_id = num ?? 0;
+        int gradePlayId = Singleton<StudyManager>.Instance.LessonPlay?.grade_id ?? 0;
         Grade grade = GradeRepository.Instance.FindOneById(lesson.grade_id);
         if (grade != null)
         {
             if (grade.id != 0)
             {
-                string text;
-                AssetReferenceT<VideoClip> assetRef;
                 if (string.IsNullOrEmpty(grade.outro))
                 {
-                    assetRef = SetGradeVideoClip(grade_id);
+                    AssetReferenceT<VideoClip> assetRef = SetGradeVideoClip(gradePlayId);
                     StartCoroutine(LoadVideoClip(assetRef));
                     return;
                 }
-                text = AppConstants.GetAssetFileDir(AppConstants.AssetGradeOutro(grade.id), grade.outro);
+                string assetPath = AppConstants.GetAssetFileDir(AppConstants.AssetGradeOutro(grade.id), grade.outro);
                 // A configured outro whose file is absent falls back to the bundled clip rather
                 // than leaving the player empty.
-                if (!FileUtil.FileExists(text))
+                if (!FileUtil.FileExists(assetPath))
                 {
-                    assetRef = SetGradeVideoClip(grade_id);
+                    AssetReferenceT<VideoClip> assetRef = SetGradeVideoClip(gradePlayId);
                     StartCoroutine(LoadVideoClip(assetRef));
                     return;
                 }
                 videoPlayer.source = VideoSource.Url;
-                videoPlayer.url = "file://" + text;
+                videoPlayer.url = "file://" + assetPath;
                 videoPlayer.Prepare();
                 return;
             }
             Thematic thematic = ThematicRepository.Instance.FindOneById(lesson.thematic_id);
             if (thematic == null)
             {
-                AssetReferenceT<VideoClip> assetRef;
-                assetRef = SetThematicVideoClip(lesson.thematic_id);
+                AssetReferenceT<VideoClip> assetRef = SetThematicVideoClip(lesson.thematic_id);
                 StartCoroutine(LoadVideoClip(assetRef));
                 return;
             }
             SchoolLevel schoolLevel = SchoolLevelRepository.Instance.FindOneById(thematic.school_level);
             if (schoolLevel == null)
             {
-                AssetReferenceT<VideoClip> assetRef;
-                assetRef = SetThematicVideoClip(lesson.thematic_id);
+                AssetReferenceT<VideoClip> assetRef = SetThematicVideoClip(lesson.thematic_id);
                 StartCoroutine(LoadVideoClip(assetRef));
             }
             else if (string.IsNullOrEmpty(schoolLevel.outro))
             {
-                AssetReferenceT<VideoClip> assetRef;
-                assetRef = SetThematicVideoClip(lesson.thematic_id);
+                AssetReferenceT<VideoClip> assetRef = SetThematicVideoClip(lesson.thematic_id);
                 StartCoroutine(LoadVideoClip(assetRef));
             }
             else
             {
-                string text = AppConstants.GetAssetFileDir(AppConstants.AssetSchoolLevelOutro(schoolLevel.id), schoolLevel.outro);
-                if (!FileUtil.FileExists(text))
+                string assetPath = AppConstants.GetAssetFileDir(AppConstants.AssetSchoolLevelOutro(schoolLevel.id), schoolLevel.outro);
+                if (!FileUtil.FileExists(assetPath))
                 {
-                    AssetReferenceT<VideoClip> assetRef;
-                    assetRef = SetThematicVideoClip(lesson.thematic_id);
+                    AssetReferenceT<VideoClip> assetRef = SetThematicVideoClip(lesson.thematic_id);
                     StartCoroutine(LoadVideoClip(assetRef));
                 }
                 else
                 {
                     videoPlayer.source = VideoSource.Url;
-                    videoPlayer.url = "file://" + text;
+                    videoPlayer.url = "file://" + assetPath;
                     videoPlayer.Prepare();
                 }
             }
         }
         else
         {
-            AssetReferenceT<VideoClip> assetRef;
             // With no grade record, a play grade of 0 switches to the school-level clip.
-            assetRef = ((grade_id != 0) ? SetGradeVideoClip(grade_id) : SetThematicVideoClip(lesson.thematic_id));
+            AssetReferenceT<VideoClip> assetRef = gradePlayId != 0 ? SetGradeVideoClip(gradePlayId) : SetThematicVideoClip(lesson.thematic_id);
             StartCoroutine(LoadVideoClip(assetRef));
         }
     }
@@ -133,16 +125,16 @@ public class OutroPanel : MonoBehaviour
     /// </summary>
     private AssetReferenceT<VideoClip> SetGradeVideoClip(int grade_id)
     {
-        int num = grade_id - 1;
-        if (num >= videoRefs.Length)
+        int index = grade_id - 1;
+        if (index >= videoRefs.Length)
         {
-            num = videoRefs.Length - 1;
+            index = videoRefs.Length - 1;
         }
-        if (num < 0)
+        if (index < 0)
         {
-            num = 0;
+            index = 0;
         }
-        return videoRefs[num];
+        return videoRefs[index];
     }
 
     /// <summary>
