@@ -129,10 +129,10 @@ public class IntroPanel : MonoBehaviour
     {
 	    // Grade ids are 1-based; ids past the array end clamp to the last clip, e.g. grade 15 with
 	    // 12 clips gives index 11, and grade 0 or below takes the first clip.
-	    var id = grade_id - 1;
-	    if (id >= videoAssetRefs.Length) id = videoAssetRefs.Length - 1;
-	    if (id < 0) id = 0;
-	    return videoAssetRefs[id];
+	    var index = grade_id - 1;
+	    if (index >= videoAssetRefs.Length) index = videoAssetRefs.Length - 1;
+	    if (index < 0) index = 0;
+	    return videoAssetRefs[index];
     }
     
     private AssetReferenceT<VideoClip> SetThematicVideoClip(int thematic_id)
