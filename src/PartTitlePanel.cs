@@ -32,7 +32,7 @@ public class PartTitlePanel : MonoBehaviour
     {
         if (_handle.IsValid())
         {
-            Addressables.Release<GameObject>(_handle);
+            Addressables.Release(_handle);
         }
         // The component may already be gone with the scene, so it is checked before being
         // destroyed.
@@ -49,17 +49,17 @@ public class PartTitlePanel : MonoBehaviour
 
     public void SetActive(bool active)
     {
-        base.gameObject.SetActive(active);
+        gameObject.SetActive(active);
     }
 
-    private void SetComponentData(PartTitleSetting settings, string title)
+    private void SetComponentData(PartTitleSetting setting, string title)
     {
         PartTitleComponent component = _component.GetComponent<PartTitleComponent>();
         if (!component)
         {
             return;
         }
-        if (settings.overrideText)
+        if (setting.overrideText)
         {
             component.SetTitle(title);
         }
@@ -69,7 +69,7 @@ public class PartTitlePanel : MonoBehaviour
         }
         _component.SetActive(true);
         // Only the custom_sprite card loads the background image from the supplied url.
-        if (settings.id == "custom_sprite")
+        if (setting.id == "custom_sprite")
         {
             component.SetBackgroundImage(_url);
         }
@@ -77,7 +77,7 @@ public class PartTitlePanel : MonoBehaviour
         LessonScene.Instance.StartContentCoroutine(4f);
     }
 
-    private void CreateComponent(PartTitleSetting settings, string title)
+    private void CreateComponent(PartTitleSetting setting, string title)
     {
         _component = Object.Instantiate(_prefab, transform);
         if (!_component)
@@ -86,18 +86,18 @@ public class PartTitlePanel : MonoBehaviour
         }
         else
         {
-            SetComponentData(settings, title);
+            SetComponentData(setting, title);
         }
     }
 
     private IEnumerator PlayIntroSound(LessonPart lessonPart)
     {
-        List<string> list = new List<string>();
-        list.Add("7");
-        list.Add("6");
-        list.Add("8");
-        list.Add("4");
-        if (list.Contains(lessonPart.type))
+        List<string> introSoundGameTypes = new List<string>();
+        introSoundGameTypes.Add("7");
+        introSoundGameTypes.Add("6");
+        introSoundGameTypes.Add("8");
+        introSoundGameTypes.Add("4");
+        if (introSoundGameTypes.Contains(lessonPart.type))
         {
             Singleton<AudioManager>.Instance.PlayIntroGameSound();
         }
@@ -111,8 +111,8 @@ public class PartTitlePanel : MonoBehaviour
     public void Show(LessonPart lessonPart, string url = null)
     {
         SetActive(true);
-        string text = StringUtil.SmartTrim(lessonPart.title);
-        if (!StringUtil.IsNullOrEmpty(text))
+        string partTitle = StringUtil.SmartTrim(lessonPart.title);
+        if (!StringUtil.IsNullOrEmpty(partTitle))
         {
             LessonPartType partType = LessonScene.Instance.PartType;
             string id;
@@ -133,10 +133,10 @@ public class PartTitlePanel : MonoBehaviour
                 string extension = Path.GetExtension(_url);
                 if (!string.IsNullOrEmpty(extension))
                 {
-                    string text2 = extension.ToLower();
-                    if (text2 == ".jpg" || text2 == ".png")
+                    string lowerExtension = extension.ToLower();
+                    if (lowerExtension == ".jpg" || lowerExtension == ".png")
                     {
-                        partTitleSetting = settings.FirstOrDefault((PartTitleSetting x) => x.id == "custom_sprite");
+                        partTitleSetting = settings.FirstOrDefault(x => x.id == "custom_sprite");
                     }
                     else
                     {
@@ -148,7 +148,7 @@ public class PartTitlePanel : MonoBehaviour
             }
             if (partTitleSetting == null)
             {
-                partTitleSetting = settings.FirstOrDefault((PartTitleSetting x) => x.id == id) ?? settings.FirstOrDefault((PartTitleSetting x) => x.id == text) ?? settings.FirstOrDefault((PartTitleSetting x) => x.id == lessonPart.outline) ?? settings.FirstOrDefault((PartTitleSetting x) => x.id == "default");
+                partTitleSetting = settings.FirstOrDefault(x => x.id == id) ?? settings.FirstOrDefault(x => x.id == partTitle) ?? settings.FirstOrDefault(x => x.id == lessonPart.outline) ?? settings.FirstOrDefault(x => x.id == "default");
             }
             if (partTitleSetting == null)
             {
@@ -169,7 +169,7 @@ public class PartTitlePanel : MonoBehaviour
                     else
                     {
                         _prefab = h.Result;
-                        CreateComponent(partTitleSetting, text);
+                        CreateComponent(partTitleSetting, partTitle);
                     }
                 };
             }

@@ -32,20 +32,20 @@ public class PartTitleVideoPanel : MonoBehaviour
 
     public void SetActive(bool active)
     {
-        base.gameObject.SetActive(active);
+        gameObject.SetActive(active);
     }
 
     public void Show(LessonPart lessonPart, string url = null)
     {
         SetActive(true);
-        string text = StringUtil.SmartTrim(lessonPart.title);
+        string partTitle = StringUtil.SmartTrim(lessonPart.title);
         // An untitled part is skipped without playing the video.
-        if (StringUtil.IsNullOrEmpty(text))
+        if (StringUtil.IsNullOrEmpty(partTitle))
         {
             LessonScene.Instance.StartContentCoroutine(0f);
             return;
         }
-        title.text = text;
+        title.text = partTitle;
         videoPlayer.source = VideoSource.Url;
         // The url is treated as a local file path.
         videoPlayer.url = "file://" + url;
