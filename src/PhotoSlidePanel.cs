@@ -95,16 +95,15 @@ public class PhotoSlidePanel : MonoBehaviour
         if (FileUtil.DirectoryExists(currentPath))
         {
             FileInfo[] files = new DirectoryInfo(currentPath).GetFiles();
-            int item = 0;
-            FileInfo[] array = files;
-            foreach (FileInfo fileInfo in array)
+            int index = 0;
+            foreach (FileInfo fileInfo in files)
             {
                 // Only files ending exactly in lowercase .png or .jpg are added, in the order the
                 // directory lists them.
-                if (!(fileInfo.Extension != ".png") || !(fileInfo.Extension != ".jpg"))
+                if (fileInfo.Extension == ".png" || fileInfo.Extension == ".jpg")
                 {
-                    uiPhotoSlide.AddItem(fileInfo.FullName, item);
-                    item++;
+                    uiPhotoSlide.AddItem(fileInfo.FullName, index);
+                    index++;
                 }
             }
             uiPhotoSlide.UpdatePageDot();
@@ -205,11 +204,11 @@ public class PhotoSlidePanel : MonoBehaviour
 
     private void DetectSwipe()
     {
-        Vector2 vector = _endTouchPosition - _startTouchPosition;
+        Vector2 swipeDelta = _endTouchPosition - _startTouchPosition;
         // A swipe must be mostly horizontal and longer than 100 pixels; rightward goes back.
-        if (Mathf.Abs(vector.x) > Mathf.Abs(vector.y) && Mathf.Abs(vector.x) > _minSwipeDistance)
+        if (Mathf.Abs(swipeDelta.x) > Mathf.Abs(swipeDelta.y) && Mathf.Abs(swipeDelta.x) > _minSwipeDistance)
         {
-            if (vector.x > 0f)
+            if (swipeDelta.x > 0f)
             {
                 PrevPage();
             }
@@ -268,7 +267,7 @@ public class PhotoSlidePanel : MonoBehaviour
     /// </summary>
     private float GetSlideSleepDurationPerImage()
     {
-        return (float)(Math.Floor((double)(10f * (float)_slideSleepDuration / (float)Math.Max(uiPhotoSlide.CountItems(), 1))) / 10.0);
+        return (float)(Math.Floor(10f * _slideSleepDuration / Math.Max(uiPhotoSlide.CountItems(), 1)) / 10.0);
     }
 
     public void UpdateSleepDuration(int duration)
