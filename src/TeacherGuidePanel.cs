@@ -73,7 +73,7 @@ public class TeacherGuidePanel : MonoBehaviour
             {
                 foreach (var content in part.guide.contents)
                 {
-                    GameObject obj = null;
+                    GameObject guideItem = null;
 
                     if (guideItems.Count > 0)
                     {
@@ -81,20 +81,20 @@ public class TeacherGuidePanel : MonoBehaviour
                         {
                             if (!item.GetComponent<TeacherGuideItem>().IsUsed)
                             {
-                                obj = item;
+                                guideItem = item;
                                 break;
                             }
                         }
 
                     }
 
-                    if (obj == null)
+                    if (guideItem == null)
                     {
-                        obj = GameObject.Instantiate(GuidedItem);
-                        guideItems.Add(obj);
+                        guideItem = GameObject.Instantiate(GuidedItem);
+                        guideItems.Add(guideItem);
                     }
 
-                    obj.SetActive(true);
+                    guideItem.SetActive(true);
 
                     {
                         // Each guide entry becomes one item, with its parsed lines joined by TMP
@@ -102,9 +102,9 @@ public class TeacherGuidePanel : MonoBehaviour
                         string lines = string.Join("<br>", StringUtil.ParserHTML(content));
 
                         {
-                            float lineHeight = obj.GetComponent<TeacherGuideItem>().Create(lines, currentGuideFontSize);
-                            obj.transform.SetParent(GuidedParent);
-                            obj.transform.localScale = Vector3.one;
+                            float lineHeight = guideItem.GetComponent<TeacherGuideItem>().Create(lines, currentGuideFontSize);
+                            guideItem.transform.SetParent(GuidedParent);
+                            guideItem.transform.localScale = Vector3.one;
                             height += lineHeight;
                         }
                     }
