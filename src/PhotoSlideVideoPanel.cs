@@ -126,10 +126,10 @@ public class PhotoSlideVideoPanel : MonoBehaviour
                     _viewSize = new Vector2(1440f, 1080f);
                     break;
                 default:
-                    var _screenSafeArea = Screen.safeArea;
+                    var safeArea = Screen.safeArea;
                     // Other aspect ratios keep a height of 1080 and scale the width by the safe
                     // area's aspect. For example, a 2400x1080 safe area gives 2400x1080.
-                    _viewSize = new Vector2(_screenSafeArea.size.x / _screenSafeArea.size.y, 1f) * 1080f;
+                    _viewSize = new Vector2(safeArea.size.x / safeArea.size.y, 1f) * 1080f;
                     break;
             }
             uiSlideView.SetItemSize(_viewSize);

@@ -41,8 +41,8 @@ public class UIPhotoSlide : MonoBehaviour
         if (_itemSize == Vector2.zero)
         {
             Rect safeArea = Screen.safeArea;
-            Vector2 defaultSetting = new Vector2(safeArea.size.x / safeArea.size.y, 1f) * 1000f;
-            SetItemSize(defaultSetting);
+            Vector2 defaultSize = new Vector2(safeArea.size.x / safeArea.size.y, 1f) * 1000f;
+            SetItemSize(defaultSize);
         }
     }
 
