@@ -401,11 +401,13 @@ namespace WELVARIO.TNKS
                     answerTypeLabel.text = "";
                     percentLabel.text = "";
                     countChooseLabel.text = "";
-                    // Labels are filled after short delays so they appear one after another.
-                    StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = sortedGates[_curentPageFinal].countChoose.ToString(); }));
+                    // Labels are filled after short delays so they appear one after another, and
+                    // keep this page's entry, whatever page is shown by then.
+                    var page = sortedGates[_curentPageFinal];
+                    StartCoroutine(DelayAction(0.1f, () => { countChooseLabel.text = page.countChoose.ToString(); }));
                     answerTypeLabel.text = "Đáp Án: " + arrBullet[sortedGates[_curentPageFinal].indexGate];
                     // Percentage is truncated, e.g. 3 of 7 picks gives 42%; zero answers shows 0%.
-                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)sortedGates[_curentPageFinal].countChoose / _totalAnswerCount) * 100)).ToString()) + "%"; }));
+                    StartCoroutine(DelayAction(0.2f, () => { percentLabel.text = (_totalAnswerCount == 0 ? "0" : ((int)(((float)page.countChoose / _totalAnswerCount) * 100)).ToString()) + "%"; }));
                 }
                 else
                 {
